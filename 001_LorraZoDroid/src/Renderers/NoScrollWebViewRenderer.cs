@@ -1,0 +1,23 @@
+using Android.Content;
+using Android.Views;
+using Android.Webkit;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using ANOSCrollWebViewRenderer = LorraZo.Droid.Renderers.NoScrollWebViewRenderer;
+using AWebViewRenderer = Xamarin.Forms.Platform.Android.WebViewRenderer;
+
+[assembly: ExportRenderer(typeof(ANOSCrollWebViewRenderer), typeof(ANOSCrollWebViewRenderer))]
+namespace LorraZo.Droid.Renderers
+{
+    public class NoScrollWebViewRenderer : WebViewRenderer
+    {
+        public override bool DispatchTouchEvent(MotionEvent e)
+        {
+            // Every touch asks the parent not to intercept, so the page gets the gesture and
+            // scrolls instead of an enclosing scroll view.
+            Parent.RequestDisallowInterceptTouchEvent(true);
+
+            return base.DispatchTouchEvent(e);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using Android.Content;
+using Android.Text;
+using LorraZo.Droid.Renderers;
+using Java.Nio.Channels;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using ALabelRenderer = Xamarin.Forms.Platform.Android.LabelRenderer;
+using ALabelLabel = Xamarin.Forms.Label;
+
+namespace LorraZo.Droid.Renderers
+{
+    public class PaddinglessLabelRenderer : ALabelRenderer
+    {
+        public PaddinglessLabelRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Label> e)
+        {
+            base.OnElementChanged(e);
+            // This removes the font's extra top and bottom padding. The null-conditional covers
+            // the case where no native control exists yet.
+            Control?.SetIncludeFontPadding(false);
+            if (e.NewElement == null)
+            {
+                return;
+            }
+            // Setting the size in dip means the system font-scale setting is not applied to these
+            // labels.
+            Control.SetTextSize(Android.Util.ComplexUnitType.Dip, (float)e.NewElement.FontSize);
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using LorraZo.Helpers;
+using LorraZo.Resources;
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Microsoft.WindowsAzure.MobileServices;
+using Rg.Plugins.Popup.Extensions;
+using System.Net;
+
+namespace LorraZo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ForgotPage : ContentPage
+    {
+        public class ResultUserExists
+        {
+            public String UserId { get; set; }
+            public String BusinessId { get; set; }
+            public String Role { get; set; }
+            public String FirstName { get; set; }
+            public String LastName { get; set; }
+            public String Image { get; set; }
+            public String Provider { get; set; }
+        }
+        MobileServiceClient client { get; set; }
+        public ForgotPage()
+        {
+            InitializeComponent();
+        }
+
+        async void BtnClose_Clicked(System.Object sender, System.EventArgs e)
+        {
+            await Navigation.PopModalAsync();
+        }
+        async void BtnReset_Clicked(System.Object sender, System.EventArgs e)
+        {
+            if (String.IsNullOrWhiteSpace(emailEntry.Text) || !Validator.IsValidEmail(emailEntry.Text.Trim()))
+            {
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleAlert, AppResources.GeneralValidatorEmailNotValid, AppResources.GeneralDisplayAlertBtnOK);
+            }
+            else
+            {
+                if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+                {
+                    //Loading
+                    var loadingPage = new LoadingPopup();
+                    IDictionary<String, String> dict = new Dictionary<String, String>();
+                    dict.Add("username", emailEntry.Text);
+                    client = new MobileServiceClient(App.ApplicationURLTenant);
+                    ResultUserExists userexists = new ResultUserExists();
+                    await Navigation.PushPopupAsync(loadingPage);
+                    userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", HttpMethod.Get, dict);
+                    await Navigation.RemovePopupPageAsync(loadingPage);
+
+                    if (userexists != null)
+                    {
+                        if (userexists.Provider == "LorraZo")
+                        {
+                            await DisplayAlert(AppResources.GeneralDisplayAlertTitleInfo, AppResources.LoginSettingsPageDisplayInfoPasswordReset, AppResources.GeneralDisplayAlertBtnOK);
+                            //OTP is the User's ID in Azure
+                            IDictionary<String, String> dictOTP = new Dictionary<String, String>();
+                            dictOTP.Add("email", emailEntry.Text.Trim());
+                            dictOTP.Add("otp", userexists.UserId);
+                            dictOTP.Add("title", AppResources.ForgotPageSubjectMessageReset);
+                            dictOTP.Add("message", AppResources.ForgotPageBodyMessageReset);
+                            await client.InvokeApiAsync<Boolean>("ResetPasswordMessage", HttpMethod.Get, dictOTP);
+
+                            await Navigation.PopModalAsync();
+                        }
+                        else
+                        {
+                            await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralErrorUserIsSocial, AppResources.GeneralDisplayAlertBtnOK);
+                        }
+                    }
+                    else
+                    {
+                        await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralErrorUserNotFound, AppResources.GeneralDisplayAlertBtnOK);
+                    }
+                }
+                else
+                {
+                    await DisplayAlert(AppResources.GeneralDisplayAlertTitleNoNetwork, AppResources.GeneralDisplayAlertMessageNoNetwork, AppResources.GeneralDisplayAlertBtnOK);
+                }
+            }
+
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LorraZo.Extensions;
+using LorraZo.Models;
+using Microsoft.WindowsAzure.MobileServices;
+using Rg.Plugins.Popup.Extensions;
+using SQLite;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace LorraZo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ResetPasswordPage : ContentPage
+    {
+        private string Otp;
+        private MobileServiceClient client { get; set; }
+
+        public ResetPasswordPage(string keypass)
+        {
+            InitializeComponent();
+            this.Otp = keypass;
+        }
+
+        private bool _userTapped = false;
+        private LoadingPopup loadingPage = new LoadingPopup();
+
+        private async void BtnChange_Clicked(object sender, EventArgs e)
+        {
+            if (!string.IsNullOrWhiteSpace(passwordEntry.Text))
+            {
+                passwordEntry.Text = passwordEntry.Text.Trim();
+            }
+            if (string.IsNullOrWhiteSpace(passwordEntry.Text))
+            {
+                await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.GeneralValidatorRequiredPassword, Resources.AppResources.GeneralDisplayAlertBtnOK);
+            }
+            else if (passwordEntry.Text.Length <= 6)
+            {
+                await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.SignupPageDisplayAlertPasswordSixChars, Resources.AppResources.GeneralDisplayAlertBtnOK);
+            }
+            else
+            {
+                SQLiteConnection conn = new SQLiteConnection(App.dbNistPath, true);
+                conn.CreateTable<NistTable>();
+                var result = conn.Query<NistTable>("SELECT id FROM nist where [check] = ?", passwordEntry.Text).ToList();
+
+                if (result.Count >= 1)
+                {
+                    await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.SignupPageDisplayAlertPasswordNotComplex, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                    return;
+                }
+                if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+                {
+                    LoadingPopup loadingPage = new LoadingPopup();
+
+                    IDictionary<string, string> dict = new Dictionary<string, string>();
+
+                    dict.Add("password", passwordEntry.Text);
+                    dict.Add("otp", Otp);
+
+                    client = new MobileServiceClient(App.ApplicationURLTenant);
+
+
+                    await Navigation.PushPopupAsync(loadingPage);
+
+                    bool response = await client.InvokeApiAsync<bool>("ChangePassword", System.Net.Http.HttpMethod.Get, dict);
+
+                    await Navigation.RemovePopupPageAsync(loadingPage);
+
+                    if (response)
+                    {
+                        await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleInfo, Resources.AppResources.ResetPasswordPageDisplayPasswordUpdated, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                        await Navigation.PopModalAsync();
+                    }
+                    else
+                    {
+                        await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleError, Resources.AppResources.GeneralDisplayErrorTryAgain, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                    }
+                }
+                else
+                {
+                    await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleNoNetwork, Resources.AppResources.GeneralDisplayAlertMessageNoNetwork, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                }
+            }
+        }
+
+        private async void BtnClose_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PopModalAsync();
+        }
+
+        private void ShowPass(object sender, EventArgs e)
+        {
+            if (passwordEntry.IsPassword)
+            {
+                passwordEntry.IsPassword = false;
+                lblShowPass.TextColor = Color.FromHex(App.PrimaryColor);
+            }
+            else
+            {
+                passwordEntry.IsPassword = true;
+                lblShowPass.TextColor = Color.Gray;
+
+            }
+        }
+    }
+}
