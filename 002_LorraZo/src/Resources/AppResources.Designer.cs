@@ -281,6 +281,12 @@ namespace LorraZo.Resources {
             }
         }
         
+        internal static string BusinessProfilePageInfoCalendarAndService {
+            get {
+                return ResourceManager.GetString("BusinessProfilePageInfoCalendarAndService", resourceCulture);
+            }
+        }
+        
         internal static string BusinessProfilePageInfoEmail {
             get {
                 return ResourceManager.GetString("BusinessProfilePageInfoEmail", resourceCulture);
