@@ -96,7 +96,7 @@ namespace LorraZo.Views
 			try
 			{
 				// Get first if there are services
-				string filter = "Duration gt 0";
+				string filter = "$filter=Duration gt 0";
 				// Only services with a positive duration count; a business is listed only if at
 				// least one such service points to it through BusinessId.
 				var services = await (await cloudService.GetTableAsync<Service>()).ReadFilteredItemsOnlineAsync(filter);
