@@ -20,7 +20,6 @@ using LorraZo.Helpers;
 using LorraZo.Models;
 using LorraZo.Extensions;
 using LorraZo.Services;
-using LorraZo.Interfaces;
 using LorraZo.Abstractions;
 
 namespace LorraZo.Views

@@ -1,6 +1,5 @@
 using LorraZo.Models;
 using LorraZo.Services;
-using LorraZo.Utility;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace LorraZo.Extensions
+{
+    /// <summary>
+    /// A DatePicker whose platform renderer draws no border.
+    /// </summary>
+    public class BorderlessDatePicker : DatePicker
+    {
+    }
+}

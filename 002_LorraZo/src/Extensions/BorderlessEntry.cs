@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace LorraZo.Extensions
+{
+    /// <summary>
+    /// A Entry whose platform renderer draws no border.
+    /// </summary>
+    public class BorderlessEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace LorraZo.Extensions
+{
+    public interface IStatusBar
+    {
+        void HideStatusBar();
+        void ShowStatusBar();
+    }
+}

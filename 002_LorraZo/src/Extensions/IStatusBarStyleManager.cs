@@ -1,0 +1,9 @@
+namespace LorraZo.Extensions
+{
+    public interface IStatusBarStyleManager
+    {
+        void SetLightContent();
+        void SetDarkContent();
+        void SetDefaultContent();
+    }
+}
