@@ -7,7 +7,7 @@ using Microsoft.WindowsAzure.MobileServices;
 using System.Windows.Input;
 using LorraZo.Resources;
 using LorraZo.Helpers;
-using LorraZo.Helpers.Settings;
+using LorraZo.Models;
 
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Analytics;
@@ -516,6 +516,229 @@ namespace LorraZo.Views
                         };
                 Crashes.TrackError(awe, properties);
             }
+        }
+
+        private async void BtnLoginFacebook_Clicked(object sender, EventArgs e)
+        {
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+            {
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleNoNetwork, AppResources.GeneralDisplayAlertMessageNoNetwork, AppResources.GeneralDisplayAlertBtnOK);
+                return;
+            }
+            isFacebookAccess = true;
+            try
+            {
+                var result = await Plugin.FacebookClient.CrossFacebookClient.Current.LoginAsync();
+                if (result.Status == Plugin.FacebookClient.FacebookActionStatus.Canceled)
+                    return;
+
+                if (result.Data != null)
+                {
+                    IDictionary<string, string> dict = new Dictionary<string, string>();
+                    dict.Add("username", result.Data.Email);
+
+                    client = new MobileServiceClient(App.ApplicationURLTenant);
+                    var userexists = new ResultUserExists();
+
+                    await Navigation.PushPopupAsync(loadingPage, true);
+                    userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", System.Net.Http.HttpMethod.Get, dict);
+                    await Navigation.RemovePopupPageAsync(loadingPage, true);
+
+                    if (userexists == null)
+                    {
+                        IDictionary<string, string> dictsocial = new Dictionary<string, string>();
+                        dictsocial.Add("businessid", "");
+                        dictsocial.Add("username", result.Data.Email);
+                        dictsocial.Add("password", Guid.NewGuid().ToString().Replace("-", ""));
+                        dictsocial.Add("provider", "facebook");
+                        dictsocial.Add("token", result.Data.Id);
+                        dictsocial.Add("role", "");
+                        dictsocial.Add("firstname", result.Data.FirstName);
+                        dictsocial.Add("lastname", result.Data.LastName);
+                        dictsocial.Add("fullname", result.Data.Name);
+                        dictsocial.Add("email", result.Data.Email);
+                        dictsocial.Add("phone", "");
+                        dictsocial.Add("address", "");
+                        dictsocial.Add("deviceid", "");
+                        dictsocial.Add("gender", "");
+                        dictsocial.Add("image", result.Data.Picture.ToString());
+
+                        await Navigation.PushPopupAsync(loadingPage, true);
+                        var usersocial = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, dictsocial);
+                        await Navigation.RemovePopupPageAsync(loadingPage, true);
+
+                        Preferences.Set("UserId", usersocial);
+                        Preferences.Set("BusinessId", "");
+                        Preferences.Set("Role", "");
+                        Preferences.Set("UserProfileEmailLogin", result.Data.Email);
+                        Preferences.Set("UserProfileFirstName", result.Data.FirstName);
+                        Preferences.Set("UserProfileLastName", result.Data.LastName);
+                        Preferences.Set("UserProfileImgUri", result.Data.Picture.ToString());
+
+                        if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
+                        {
+                            await aps.DownloadUserProgileImage(result.Data.Picture.ToString());
+                        }
+
+                        Analytics.TrackEvent("UserSignup", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") } });
+                    }
+                    else
+                    {
+                        Preferences.Set("UserId", userexists.UserId);
+                        Preferences.Set("BusinessId", userexists.BusinessId);
+                        Preferences.Set("Role", userexists.Role);
+                        Preferences.Set("UserProfileEmailLogin", result.Data.Email);
+
+                        if (!Preferences.Get("UserProfilePreferencesToUpload", false))
+                        {
+                            Preferences.Set("UserProfileFirstName", userexists.FirstName);
+                            Preferences.Set("UserProfileLastName", userexists.LastName);
+                            Preferences.Set("UserProfileFiscalCode", userexists.FiscalCode);
+                            Preferences.Set("MemberId", userexists.MemberId);
+                            Preferences.Set("MobileKey", userexists.MobileKey);
+                        }
+
+                        Preferences.Set("UserProfileImgUri", userexists.Image);
+                        if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
+                        {
+                            await aps.DownloadUserProgileImage(userexists.Image);
+                        }
+                    }
+
+                    try
+                    {
+                        var cloudService = ServiceLocator.Instance.Resolve<Abstractions.ICloudService>();
+                        await Navigation.PushPopupAsync(loadingPage, true);
+                        MobileServiceUser guser = await cloudService.LoginAsync(new Models.UserAccount
+                        {
+                            Username = result.Data.Email,
+                            Password = Preferences.Get("UserId", "")
+                        });
+
+                        await cloudService.StoreTokenInSecureStore();
+
+                        //Sync OffCache Tables
+                        try
+                        {
+                            await cloudService.SyncOfflineCacheAsync("");
+
+                            //Download Data From WS
+                            await funcDownloadWsToDb.DownloadFromWsNews();
+                        }
+                        catch { }
+                    }
+                    catch (Exception awe)
+                    {
+                        isFacebookAccess = false;
+
+                        var properties = new Dictionary<string, string> {
+                            { "Event", "LoginPage" },
+                            { "Sub-event", "BtnLoginFacebook" }
+                            };
+                        Crashes.TrackError(awe, properties);
+                    }
+                    finally
+                    {
+                        await Navigation.RemovePopupPageAsync(loadingPage, true);
+                    }
+
+                    if (isFacebookAccess)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Application.Current.MainPage = new AppShell();
+                        });
+                    }
+                    else
+                        await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                }
+                else
+                    await DisplayAlert(AppResources.GeneralDisplayAlertTitleAlert, AppResources.LoginPageDisplayAlertFacebookLoginError, AppResources.GeneralDisplayAlertBtnOK);
+            }
+            catch (Exception awe)
+            {
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleAlert, AppResources.LoginPageDisplayAlertFacebookLoginError, AppResources.GeneralDisplayAlertBtnOK);
+
+                var properties = new Dictionary<string, string> {
+                    { "Event", "LoginPage" },
+                    { "Sub-event", "BtnLoginFacebookTryGeneral" }
+                        };
+                Crashes.TrackError(awe, properties);
+            }
+        }
+
+        // Demo only: enters as the guest that HomeSchedules recognises.
+        private void btnSkip_Clicked(object sender, EventArgs e)
+        {
+            Preferences.Set("UserProfileFirstName", "visitor2000");
+            Preferences.Set("UserProfileLastName", "2000visitor");
+            Application.Current.MainPage = new AppShell();
+        }
+
+        private void ShowPass(object sender, EventArgs e)
+        {
+            if (passwordEntry.IsPassword)
+            {
+                passwordEntry.IsPassword = false;
+                lblShowPass.TextColor = Color.FromHex(App.PrimaryColor);
+            }
+            else
+            {
+                passwordEntry.IsPassword = true;
+                lblShowPass.TextColor = Color.Gray;
+            }
+        }
+
+        private async void TapGestureRecognizerPrivacy_Tapped(object sender, EventArgs e)
+        {
+            if (_userTapped)
+            {
+                return;
+            }
+            _userTapped = true;
+
+            await Navigation.PushModalAsync(new NavigationPage(new PrivacyPolicyPage()));
+
+            _userTapped = false;
+        }
+
+        private async void TapGestureRecognizerTerms_Tapped(object sender, EventArgs e)
+        {
+            if (_userTapped)
+            {
+                return;
+            }
+            _userTapped = true;
+
+            await Navigation.PushModalAsync(new NavigationPage(new TermsOfServicePage()));
+
+            _userTapped = false;
+        }
+
+        private async void BtnSignup_Clicked(object sender, EventArgs e)
+        {
+            if (_userTapped)
+            {
+                return;
+            }
+            _userTapped = true;
+
+            await Navigation.PushModalAsync(new NavigationPage(new SignupPage()));
+
+            _userTapped = false;
+        }
+
+        private async void BtnForgot_Clicked(object sender, EventArgs e)
+        {
+            if (_userTapped)
+            {
+                return;
+            }
+            _userTapped = true;
+
+            await Navigation.PushModalAsync(new NavigationPage(new ForgotPage()));
+
+            _userTapped = false;
         }
     }
 }

@@ -35,11 +35,11 @@ namespace LorraZo.Views
             }
             if (string.IsNullOrWhiteSpace(passwordEntry.Text))
             {
-                await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.GeneralValidatorRequiredPassword, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleAlert, LorraZo.Resources.AppResources.GeneralValidatorRequiredPassword, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
             }
             else if (passwordEntry.Text.Length <= 6)
             {
-                await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.SignupPageDisplayAlertPasswordSixChars, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleAlert, LorraZo.Resources.AppResources.SignupPageDisplayAlertPasswordSixChars, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
             }
             else
             {
@@ -49,7 +49,7 @@ namespace LorraZo.Views
 
                 if (result.Count >= 1)
                 {
-                    await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleAlert, Resources.AppResources.SignupPageDisplayAlertPasswordNotComplex, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                    await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleAlert, LorraZo.Resources.AppResources.SignupPageDisplayAlertPasswordNotComplex, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
                     return;
                 }
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -72,17 +72,17 @@ namespace LorraZo.Views
 
                     if (response)
                     {
-                        await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleInfo, Resources.AppResources.ResetPasswordPageDisplayPasswordUpdated, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                        await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleInfo, LorraZo.Resources.AppResources.ResetPasswordPageDisplayPasswordUpdated, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
                         await Navigation.PopModalAsync();
                     }
                     else
                     {
-                        await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleError, Resources.AppResources.GeneralDisplayErrorTryAgain, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                        await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleError, LorraZo.Resources.AppResources.GeneralDisplayErrorTryAgain, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
                     }
                 }
                 else
                 {
-                    await DisplayAlert(Resources.AppResources.GeneralDisplayAlertTitleNoNetwork, Resources.AppResources.GeneralDisplayAlertMessageNoNetwork, Resources.AppResources.GeneralDisplayAlertBtnOK);
+                    await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleNoNetwork, LorraZo.Resources.AppResources.GeneralDisplayAlertMessageNoNetwork, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
                 }
             }
         }

@@ -55,7 +55,7 @@ namespace LorraZo.Views
 
             if (IsCRUD)
             {
-                Title = Resources.AppResources.SearchEntityPageTitleEditCustomer;
+                Title = LorraZo.Resources.AppResources.SearchEntityPageTitleEditCustomer;
             }
         }
 
@@ -180,20 +180,20 @@ namespace LorraZo.Views
             _userTapped = true;
 
             var action = await DisplayActionSheet(
-                                    Resources.AppResources.SearchEntityPageDisplayActionSheetContactsTitle,
-                                    Resources.AppResources.GeneralDisplayAlertBtnCancel,
+                                    LorraZo.Resources.AppResources.SearchEntityPageDisplayActionSheetContactsTitle,
+                                    LorraZo.Resources.AppResources.GeneralDisplayAlertBtnCancel,
                                     null,
-                                    Resources.AppResources.SearchEntityPageDisplayActionSheetContactsNew, Resources.AppResources.SearchEntityPageDisplayActionSheetContactsImport);
+                                    LorraZo.Resources.AppResources.SearchEntityPageDisplayActionSheetContactsNew, LorraZo.Resources.AppResources.SearchEntityPageDisplayActionSheetContactsImport);
 
             // Cleared as soon as the sheet closes, not after navigation, so the popup and page
             // pushes below are not guarded by the flag.
             _userTapped = false;
 
-            if (action == Resources.AppResources.SearchEntityPageDisplayActionSheetContactsNew)
+            if (action == LorraZo.Resources.AppResources.SearchEntityPageDisplayActionSheetContactsNew)
             {
                 await Navigation.PushModalAsync(new NavigationPage(new AddCustomerPage(null)));
             }
-            else if (action == Resources.AppResources.SearchEntityPageDisplayActionSheetContactsImport)
+            else if (action == LorraZo.Resources.AppResources.SearchEntityPageDisplayActionSheetContactsImport)
             {
                 var inputPopup = new ImportContactPage(App._contactsService);
 

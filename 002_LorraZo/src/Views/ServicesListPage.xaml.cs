@@ -3,6 +3,7 @@ using System;
 using System.Threading.Tasks;
 using LorraZo.Models;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using LorraZo.Abstractions;
@@ -84,7 +85,7 @@ namespace LorraZo.Views
             try
             {
                 _userTapped = true;
-                await Navigation.PushModalAsync(new NavigationPage(new ServiceDetailPage()));
+                await Navigation.PushModalAsync(new NavigationPage(new ServiceDetailPage(null)));
             }
             catch (Exception ex)
             {
@@ -96,7 +97,7 @@ namespace LorraZo.Views
             }
         }
 
-        private async void listView_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void listView_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             if (_userTapped) return;
             try
