@@ -3,6 +3,7 @@ using Plugin.CurrentActivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(LorraZo.Droid.Effects.StatusBarImplementation))]
 namespace LorraZo.Droid.Effects
 {
     public class StatusBarImplementation : Extensions.IStatusBar

@@ -4,6 +4,7 @@ using Plugin.CurrentActivity;
 using LorraZo.Services;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(LorraZo.Droid.Effects.StatusBarStyleManager))]
 namespace LorraZo.Droid.Effects
 {
     public class StatusBarStyleManager : Extensions.IStatusBarStyleManager

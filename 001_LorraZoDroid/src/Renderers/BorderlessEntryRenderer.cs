@@ -2,7 +2,7 @@ using LorraZo.Droid.Renderers;
 using View = Android.Views.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using LorraZo.Renderers;
+using LorraZo.Extensions;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.Text;

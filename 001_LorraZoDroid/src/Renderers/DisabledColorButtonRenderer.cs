@@ -8,6 +8,7 @@ using ANoColorButtonRenderer = Xamarin.Forms.Platform.Android.ButtonRenderer;
 using ANoColorButtonButton = Xamarin.Forms.Button;
 using ComponentModel = System.ComponentModel;
 
+[assembly: ExportRenderer(typeof(ANoColorButtonButton), typeof(ANoColorButtonRendererButton))]
 namespace LorraZo.Droid.Renderers
 {
     /// <summary>

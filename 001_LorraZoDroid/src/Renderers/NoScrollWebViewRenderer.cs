@@ -6,7 +6,7 @@ using Xamarin.Forms.Platform.Android;
 using ANOSCrollWebViewRenderer = LorraZo.Droid.Renderers.NoScrollWebViewRenderer;
 using AWebViewRenderer = Xamarin.Forms.Platform.Android.WebViewRenderer;
 
-[assembly: ExportRenderer(typeof(ANOSCrollWebViewRenderer), typeof(ANOSCrollWebViewRenderer))]
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(ANOSCrollWebViewRenderer))]
 namespace LorraZo.Droid.Renderers
 {
     public class NoScrollWebViewRenderer : WebViewRenderer

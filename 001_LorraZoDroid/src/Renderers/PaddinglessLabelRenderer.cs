@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using ALabelRenderer = Xamarin.Forms.Platform.Android.LabelRenderer;
 using ALabelLabel = Xamarin.Forms.Label;
 
+[assembly: ExportRenderer(typeof(ALabelLabel), typeof(PaddinglessLabelRenderer))]
 namespace LorraZo.Droid.Renderers
 {
     public class PaddinglessLabelRenderer : ALabelRenderer

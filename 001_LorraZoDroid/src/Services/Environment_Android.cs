@@ -4,6 +4,7 @@ using Plugin.CurrentActivity;
 using LorraZo.Services;
 using Android.Content.Res;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LorraZo.Droid.Services.Environment_Android))]
 namespace LorraZo.Droid.Services
 {
     public class Environment_Android : IEnvironment

@@ -1,0 +1,33 @@
+// Stand-in for the Plugin.CurrentActivity package (not served here): only the members LorraZo calls.
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace Plugin.CurrentActivity
+{
+    public interface ICurrentActivity
+    {
+        Activity Activity { get; }
+
+        Context AppContext { get; }
+
+        void Init(Activity activity, Bundle bundle);
+    }
+
+    public static class CrossCurrentActivity
+    {
+        public static ICurrentActivity Current { get; } = new CurrentActivityImplementation();
+    }
+
+    class CurrentActivityImplementation : ICurrentActivity
+    {
+        public Activity Activity { get; private set; }
+
+        public Context AppContext => Application.Context;
+
+        public void Init(Activity activity, Bundle bundle)
+        {
+            Activity = activity;
+        }
+    }
+}
