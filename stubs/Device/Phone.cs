@@ -58,10 +58,6 @@ namespace DeviceStandIn
             ready.Wait();
             Invoke(() =>
             {
-                Activity = new MainActivity();
-                Activity.PerformCreate(null);
-                Activity.PerformStart();
-                Activity.PerformResume();
                 // Popups are shown over the activity as the popup library's Android part does; then the
                 // screen is up to date.
                 looper.AddIdleHandler(() =>
@@ -75,6 +71,10 @@ namespace DeviceStandIn
                     }
                     return true;
                 });
+                Activity = new MainActivity();
+                Activity.PerformCreate(null);
+                Activity.PerformStart();
+                Activity.PerformResume();
             });
         }
 

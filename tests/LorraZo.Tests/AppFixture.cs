@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using DeviceStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LorraZo.Tests
+{
+    /// <summary>
+    /// Each test starts the app on a wiped phone (one device folder per test process: the app's paths are static)
+    /// against the backend and Azurite that stubs/servers.sh started.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        static readonly string DeviceDir = Path.Combine(Path.GetTempPath(), "lorrazo-tests-" + Environment.ProcessId);
+        protected static readonly string Backend = Environment.GetEnvironmentVariable("LORRAZO_BACKEND") ?? "http://127.0.0.1:5080";
+        protected readonly Phone Phone = new Phone();
+
+        protected AppTest()
+        {
+            Environment.SetEnvironmentVariable("LORRAZO_DEVICE_DIR", DeviceDir);
+            if (Directory.Exists(DeviceDir))
+                Directory.Delete(DeviceDir, true);
+            Directory.CreateDirectory(Xamarin.Essentials.FileSystem.AppDataDirectory);
+        }
+
+        protected static string NewEmail() => "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@mail.example";
+
+        /// <summary>
+        /// Adds an email account on the backend, as the sign-up page does, and returns its user id.
+        /// </summary>
+        protected static string AddUser(string email, string password, string role = "", string businessId = "", string firstName = "Ada")
+        {
+            var query = "businessid=" + businessId + "&username=" + Uri.EscapeDataString(email) + "&password=" + Uri.EscapeDataString(password)
+                + "&provider=LorraZo&token=&role=" + role + "&firstname=" + firstName + "&lastname=Test&fullname=" + firstName
+                + "%20Test&email=" + Uri.EscapeDataString(email) + "&phone=&address=&deviceid=&gender=&image=";
+            using (var http = new HttpClient())
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<string>(http.GetStringAsync(Backend + "/api/AddUser?" + query).Result);
+        }
+
+        /// <summary>
+        /// Starts the app and signs in through the login page; returns when the shell shows.
+        /// </summary>
+        protected void StartAndLogIn(string email, string password)
+        {
+            Phone.Start();
+            Phone.WaitFor("Log in");
+            Phone.Type("emailEntry", email);
+            Phone.Type("passwordEntry", password);
+            Phone.Tap("btnLogin");
+            Phone.WaitFor("[tabs]");
+        }
+
+        public void Dispose() => Phone.Dispose();
+    }
+}
