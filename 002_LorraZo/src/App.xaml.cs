@@ -358,12 +358,17 @@ namespace LorraZo
                         case "start":
                             break;
 
-                        // The link is only recorded in DeepLinkCase and DeepLinkValue; other code
-                        // reads them later. Every "&" is stripped from the value, so "a&b" is
-                        // stored as "ab".
+                        // The link is recorded in DeepLinkCase and DeepLinkValue for the schedule
+                        // to read later; on the login page the reset page opens at once. Every "&"
+                        // is stripped from the value, so "a&b" is stored as "ab".
                         case "dlink":
                             DeepLinkCase = "dlink";
                             DeepLinkValue = PathValue.Replace("&","");
+                            if (MainPage is NavigationPage login && login.RootPage is LoginPage)
+                            {
+                                DeepLinkCase = "";
+                                login.Navigation.PushModalAsync(new NavigationPage(new ResetPasswordPage(DeepLinkValue)));
+                            }
                             break;
 
                         // Any unknown path is handed back to the system launcher with the full

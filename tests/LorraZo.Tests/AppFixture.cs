@@ -21,9 +21,18 @@ namespace LorraZo.Tests
         protected AppTest()
         {
             Environment.SetEnvironmentVariable("LORRAZO_DEVICE_DIR", DeviceDir);
-            if (Directory.Exists(DeviceDir))
-                Directory.Delete(DeviceDir, true);
+            WipeDevice();
+        }
+
+        /// <summary>
+        /// A new phone, but for the app's database, which App.Database keeps open from phone to phone.
+        /// </summary>
+        protected static void WipeDevice()
+        {
             Directory.CreateDirectory(Xamarin.Essentials.FileSystem.AppDataDirectory);
+            foreach (var file in Directory.GetFiles(DeviceDir, "*", SearchOption.AllDirectories))
+                if (!Path.GetFileName(file).StartsWith("LorraZo.db"))
+                    File.Delete(file);
         }
 
         protected static string NewEmail() => "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@mail.example";
