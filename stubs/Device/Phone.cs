@@ -202,6 +202,20 @@ namespace DeviceStandIn
         }
 
         /// <summary>
+        /// Pulls the list on the screen down, as its swipe-to-refresh does.
+        /// </summary>
+        public void Pull()
+        {
+            Invoke(() =>
+            {
+                var screen = ScreenReader.Read(Activity);
+                NoDialog(screen);
+                var list = screen.Lists.LastOrDefault(l => l.IsPullToRefreshEnabled) ?? throw new InvalidOperationException("Nothing to pull on the screen.");
+                ((Xamarin.Forms.IListViewController)list).SendRefreshing();
+            });
+        }
+
+        /// <summary>
         /// Answers the dialog on top with one of its buttons, or with a typed text when it asks for one.
         /// </summary>
         public void Answer(string choice)

@@ -13,6 +13,7 @@ namespace DeviceStandIn
   type <name> <text>          type into a field (x:Name or placeholder)
   tap <text>                  tap a button, toolbar item, text, cell, row, tab... (or a date on a schedule)
   swipe                       swipe the carousel to its next item
+  pull                        pull the list down to refresh it
   answer <text>               answer the dialog on top (a button, or the text it asks for)
   back                        the back key
   push-token <token>          a new push token
@@ -74,6 +75,9 @@ namespace DeviceStandIn
                     return true;
                 case "swipe":
                     phone.Swipe();
+                    return true;
+                case "pull":
+                    phone.Pull();
                     return true;
                 case "answer":
                     phone.Answer(rest);

@@ -40,6 +40,8 @@ namespace DeviceStandIn
 
         public List<CarouselView> Carousels { get; } = new List<CarouselView>();
 
+        public List<ListView> Lists { get; } = new List<ListView>();
+
         public IReadOnlyList<AlertDialog> Dialogs { get; private set; }
 
         public string Text => string.Join(Environment.NewLine, lines);
@@ -296,6 +298,7 @@ namespace DeviceStandIn
         void ReadList(ListView list, List<string> output)
         {
             var controller = (IListViewController)list;
+            Lists.Add(list);
             if (controller.HeaderElement != null)
                 Walk(controller.HeaderElement, output);
             if (list.IsRefreshing)

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using LorraZo.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace LorraZo.Tests
+{
+    public class NewsPushLinkTests : AppTest
+    {
+        [Fact]
+        public void NewsTabSwitchesRefreshesAndOpensAnItem()
+        {
+            var email = NewEmail();
+            AddUser(email, "Str0ng!pass");
+            StartAndLogIn(email, "Str0ng!pass");
+            Phone.Tap("News");
+            Phone.WaitFor("Nuovi orari dello sportello anagrafe");
+            Phone.Tap("Tab2");
+            Assert.DoesNotContain("Nuovi orari", Phone.WaitFor("Consiglio comunale aperto"));
+            Phone.Tap("Tab1");
+            Phone.Invoke(() => App.db.DeleteAll<NewsListTable>());
+            Phone.Tap("Schedule");
+            Phone.Tap("News");
+            Phone.WaitFor("There is nothing to show yet.");
+            Phone.Pull();
+            Phone.WaitFor("Nuovi orari dello sportello anagrafe");
+            Phone.Tap("Nuovi orari dello sportello anagrafe");
+            Phone.WaitFor("Read more");
+            Phone.Tap("Read more");
+            Phone.Tap("sharebtn");
+            var url = Backend + "/news/nuovi-orari-anagrafe";
+            Assert.Contains(url, Launcher.Opened);
+            Assert.Contains("Share | Nuovi orari dello sportello anagrafe | " + url, Share.Shared);
+        }
+
+        [Fact]
+        public void PushTokenGoesToThePortalAndAPushRefreshesTheSchedule()
+        {
+            var email = NewEmail();
+            var id = AddUser(email, "Str0ng!pass");
+            var auth = (string)JObject.Parse(Send("POST", "/.auth/login/custom", null, new { username = email, password = "Str0ng!pass" }))["authenticationToken"];
+            Send("PATCH", "/tables/User/" + id, auth, new { MemberId = "m" + id });
+            Send("POST", "/tables/Customer", auth, new { Id = "c" + id, UserId = id, BusinessId = "" });
+            Send("POST", "/tables/Appointment", auth, Appointment(id, 9, "Anagrafe"));
+            Phone.Start();
+            Phone.PushToken("t" + id);
+            Phone.WaitFor("Log in");
+            Phone.Type("emailEntry", email);
+            Phone.Type("passwordEntry", "Str0ng!pass");
+            Phone.Tap("btnLogin");
+            Phone.WaitFor("Anagrafe [Comune]");
+            Assert.Equal("t" + id, (string)DataFile()["members"]["m" + id]["DeviceId"]);
+            Send("POST", "/tables/Appointment", auth, Appointment(id, 11, "Tributi"));
+            Phone.Push(new Dictionary<string, object> { ["title"] = "Appointment" });
+            Phone.WaitFor("Tributi [Comune]");
+        }
+
+        [Fact]
+        public void DeepLinksStartNothingKeepDlinkAndLaunchOtherPaths()
+        {
+            var email = NewEmail();
+            var id = AddUser(email, "Str0ng!pass");
+            StartAndLogIn(email, "Str0ng!pass");
+            Phone.DeepLink("https://www.municipal-app.example/start/" + id);
+            Phone.DeepLink("https://other.example/dlink/" + id);
+            Assert.Equal("", Phone.Invoke(() => App.DeepLinkCase));
+            Phone.DeepLink("https://www.municipal-app.example/news/" + id);
+            Assert.Equal(new[] { "https://www.municipal-app.example/news/" + id }, Launcher.Opened.Where(u => u.Contains(id)));
+            Phone.DeepLink("https://www.municipal-app.example/dlink/" + id);
+            Phone.Tap("News");
+            Phone.Tap("Schedule");
+            Phone.WaitFor("New password");
+        }
+
+        static object Appointment(string id, int hour, string service) => new
+        {
+            CustomerId = "c" + id,
+            ServiceName = service,
+            BusinessName = "Comune",
+            Color = "#1565C0",
+            StartDate = DateTime.Today.AddHours(hour),
+            EndDate = DateTime.Today.AddHours(hour).AddMinutes(30)
+        };
+
+        static string Send(string method, string path, string auth, object body)
+        {
+            using (var http = new HttpClient())
+            using (var request = new HttpRequestMessage(new HttpMethod(method), Backend + path))
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                request.Headers.Add("X-ZUMO-AUTH", auth ?? "");
+                return http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        // The backend that stubs/servers.sh starts keeps its data in stubs/.run/data.json (rewritten on each change).
+        static JObject DataFile()
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    return JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json")));
+                }
+                catch (Exception) when (i < 10)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+    }
+}
