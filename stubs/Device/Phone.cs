@@ -71,6 +71,9 @@ namespace DeviceStandIn
                     }
                     return true;
                 });
+                // A new start is a new process: no popup of an earlier phone stays open.
+                while (PopupNavigation.Instance.PopupStack.Count > 0)
+                    PopupNavigation.Instance.PopAsync(false);
                 Activity = new MainActivity();
                 Activity.PerformCreate(null);
                 Activity.PerformStart();
