@@ -166,6 +166,7 @@ namespace LorraZo.Views
                 user.Role = RoleType.Business;
                 await (await cloudService.GetTableAsync<User>()).UpdateItemOnlineAsync(user);
                 Preferences.Set("BusinessId", business.Id);
+                Preferences.Set("Role", RoleType.Business);
                 App.IsBusinessRole = true;
                 // Substring(0, 6) throws if the id is shorter than six characters; that error
                 // lands in the catch below.

@@ -85,9 +85,9 @@ namespace LorraZo.Views
             listItems = await table.ReadAllItemsAsync();
 
             // Keeps only the first customer read for each UserId, so two rows sharing a UserId
-            // show once. A null UserId forms its own group and keeps one row as well.
+            // show once. A customer with no UserId keeps its own row.
             listItems = listItems
-                    .GroupBy(d => d.UserId)
+                    .GroupBy(d => d.UserId ?? d.Id)
                     .Select(grp => grp.First())
                     .ToList();
 

@@ -127,11 +127,35 @@ namespace Xamarin.Forms
 
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication());
 
             public void OpenUriAction(Uri uri) => Console.WriteLine("[launcher] " + uri);
 
             public void QuitApplication() => ((Android.App.Activity)Context).Finish();
+        }
+
+        // The app's isolated storage (UriImageSource keeps its image cache there).
+        class IsolatedStorage : IIsolatedStorageFile
+        {
+            readonly System.IO.IsolatedStorage.IsolatedStorageFile store;
+
+            public IsolatedStorage(System.IO.IsolatedStorage.IsolatedStorageFile store) => this.store = store;
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                store.CreateDirectory(path);
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(store.DirectoryExists(path));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(store.FileExists(path));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(store.GetLastWriteTime(path));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(store.OpenFile(path, mode, access));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(store.OpenFile(path, mode, access, share));
         }
 
         // Animation frames every 16 ms on the main looper while an animation runs.

@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using LorraZo.Views;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Extensions;
+using Xunit;
+
+namespace LorraZo.Tests
+{
+    public class BusinessTests : AppTest
+    {
+        const string Pw = "Str0ng!pass";
+        static readonly HttpClient Http = new HttpClient();
+        string token, businessId;
+
+        string Send(HttpMethod method, string path, object body = null)
+        {
+            var request = new HttpRequestMessage(method, Backend + path);
+            if (token != null)
+                request.Headers.Add("X-ZUMO-AUTH", token);
+            if (body != null)
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return Http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+        }
+
+        JArray Rows(string table) => JArray.Parse(Send(HttpMethod.Get, "/tables/" + table + "?$filter=BusinessId eq '" + businessId + "'"));
+
+        /// <summary>
+        /// A user of an office the portal has set up (disabled until registered in the app); returns the email.
+        /// </summary>
+        string Office(string role)
+        {
+            var email = NewEmail();
+            businessId = Guid.NewGuid().ToString();
+            AddUser(email, Pw, role, businessId, "Bo");
+            token = (string)JObject.Parse(Send(HttpMethod.Post, "/.auth/login/custom", new { username = email, password = Pw }))["authenticationToken"];
+            Send(HttpMethod.Post, "/tables/Business", new { Id = businessId, Businessname = "Bo Barber", Address = "1 Main St", Phone = "555", Email = "bo@x.example", IsDisabled = true });
+            return email;
+        }
+
+        void LogInAsBusiness(string email, string menu)
+        {
+            StartAndLogIn(email, Pw);
+            Phone.WaitFor("complete the setup");
+            Phone.Answer("OK");
+            Settle();
+            Phone.Tap("More");
+            Phone.Tap(menu);
+        }
+
+        void LogInPastTheWizard(string email)
+        {
+            StartAndLogIn(email, Pw);
+            Phone.WaitFor("Welcome");
+            Phone.Swipe();
+            Phone.Swipe();
+            Phone.Tap("Download");
+            Settle();
+        }
+
+        // The first start's work (customer rows for every office, the user's row) ends before the user goes on.
+        void Settle() => Assert.True(SpinWait.SpinUntil(() => !Phone.Invoke(() => App.FirstStart), 30000));
+
+        [Fact]
+        public void RegisteringTheOfficeMakesTheUserABusiness()
+        {
+            var email = Office("customer");
+            LogInPastTheWizard(email);
+            Phone.Tap("More");
+            Phone.Tap("Office on the portal");
+            Assert.Contains("[entry entryBusinessName] \"Bo Barber\"", Phone.WaitFor("1 Main St"));
+            Phone.Tap("Close");
+            Phone.WaitFor("Your business is saved");
+            Phone.Answer("OK");
+            Assert.Equal("business", (string)JObject.Parse(Http.GetStringAsync(Backend + "/api/UserExists?username=" + email).Result)["Role"]);
+            Phone.Tap("News");
+            Phone.Tap("More");
+            Phone.Tap("Business profile");
+            Assert.Contains("\"Bo Barber\"", Phone.WaitFor("1 Main St"));
+        }
+
+        [Fact]
+        public void ProfileWithoutAnOfficeSaysItIsManagedOnThePortal()
+        {
+            var email = NewEmail();
+            AddUser(email, Pw, "customer");
+            LogInPastTheWizard(email);
+            Phone.Tap("More");
+            Phone.Tap("Office on the portal");
+            Phone.WaitFor("managed from the portal");
+            Phone.Answer("OK");
+            Assert.Contains("*More*", Phone.WaitFor("Office on the portal"));
+        }
+
+        [Fact]
+        public void ServicesAreAddedEditedAndDeleted()
+        {
+            LogInAsBusiness(Office("business"), "Services");
+            Phone.Tap("BtnAddService");
+            Phone.Type("entryServiceName", "Haircut");
+            Phone.Type("timepickerDuration", "0:45");
+            Phone.Type("stepperCapacity", "2");
+            Phone.Type("colorpicker", "Red");
+            Phone.Tap("Save");
+            Phone.WaitFor("[row] Haircut | 45");
+            var row = Rows("Service")[0];
+            Assert.Equal(new object[] { "Haircut", 45, 2, "#FF0000" }, new object[] { (string)row["ServiceName"], (int)row["Duration"], (int)row["Capacity"], (string)row["Color"] });
+            Phone.Tap("Haircut");
+            Phone.Type("entryServiceName", "Beard trim");
+            Phone.Tap("Save");
+            Phone.WaitFor("[row] Beard trim | 45");
+            Phone.Tap("Beard trim");
+            Phone.Tap("Delete");
+            Phone.Answer("Yes");
+            Assert.DoesNotContain("Beard trim", Phone.WaitFor("no services"));
+            Assert.Empty(Rows("Service"));
+        }
+
+        [Fact]
+        public void WorkingHoursShowTheWeek()
+        {
+            var email = Office("business");
+            Send(HttpMethod.Post, "/tables/Calendar", new { BusinessId = businessId, DayOfWeek = 1, StartTime = "09:00:00", EndTime = "13:00:00" });
+            LogInAsBusiness(email, "Working hours");
+            var screen = Phone.WaitFor("[group] MONDAY");
+            Assert.Matches(@"\[group\] MONDAY\s+\[row\] [^\n]*09:00[^\n]*13:00", screen);
+            Assert.Matches(@"\[group\] TUESDAY\s+\[row\] Closed", screen);
+        }
+
+        [Fact]
+        public void CustomersAreListedFilteredAddedEditedAndDeleted()
+        {
+            LogInAsBusiness(Office("business"), "Customers");
+            foreach (var customer in new[] { new[] { "Zoe Zed", "entryCustomerEmail", "zoe@x.example" }, new[] { "Yan Yu", "entryCustomerPhone", "3912345" } })
+            {
+                Phone.Tap("BtnAddEntity");
+                Phone.Answer("New customer");
+                Phone.Type("entryCustomerName", customer[0]);
+                Phone.Type(customer[1], customer[2]);
+                Phone.Tap("Save");
+            }
+            Assert.Contains("[row] Yan Yu", Phone.WaitFor("[row] Zoe Zed | zoe@x.example"));
+            Phone.Type("searchBar", "391");
+            Assert.DoesNotContain("Zoe", Phone.WaitFor("[row] Yan Yu"));
+            Phone.Type("searchBar", "");
+            Phone.Tap("Zoe Zed");
+            Phone.Type("entryCustomerName", "Zoe Zhang");
+            Phone.Tap("Save");
+            Phone.WaitFor("[row] Zoe Zhang | zoe@x.example");
+            Phone.Tap("Zoe Zhang");
+            Phone.Tap("Delete");
+            Phone.Answer("Yes");
+            Assert.DoesNotContain("Zoe", Phone.WaitFor("[row] Yan Yu"));
+        }
+
+        [Fact]
+        public void CustomerIsImportedFromTheContacts()
+        {
+            var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(photo, Guid.NewGuid().ToByteArray());
+            LogInAsBusiness(Office("business"), "Customers");
+            Phone.Contact("Eve Evans", "eve@x.example", "555 1234", photo);
+            Phone.Tap("BtnAddEntity");
+            Phone.Answer("Import from contacts");
+            Phone.Tap("Eve Evans");
+            var screen = Phone.WaitFor("[entry entryCustomerName] \"Eve Evans\"");
+            Assert.Contains("[entry entryCustomerPhone] \"555 1234\"", screen);
+            Phone.Tap("Save");
+            Phone.WaitFor("[row] Eve Evans | eve@x.example");
+            var blob = "http://127.0.0.1:10000/devstoreaccount1/platform/" + Phone.Invoke(() => App.Istance) + "/" + Path.GetFileName(photo);
+            Assert.Equal(File.ReadAllBytes(photo), Http.GetByteArrayAsync(blob).Result);
+        }
+
+        [Fact]
+        public void MessageTemplatesAreLoadedPickedSavedAndDeleted()
+        {
+            var email = Office("business");
+            Send(HttpMethod.Post, "/tables/BusinessSetting", new { BusinessId = businessId, Name = "CustomizedMessage", Value = "Bring the form" });
+            LogInAsBusiness(email, "Schedule");
+            void Open() => Phone.Invoke(() => { Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(new SendMessagePopup()); });
+            Open();
+            Phone.WaitFor("[row] Bring the form");
+            Phone.Tap("Bring the form");
+            Assert.Contains("[editor EditorMessage] \"Bring the form\"", Phone.Screen());
+            Phone.Type("EditorMessage", "Bring your card");
+            Phone.Tap("Send and save");
+            Assert.Equal("Bring your card", Phone.Invoke(() => App.CustomizedMessage));
+            Open();
+            Phone.WaitFor("[row] Bring your card");
+            Phone.Tap("BtnDeleteItem");
+            Phone.Tap("Cancel");
+            Open();
+            Assert.DoesNotContain("Bring the form", Phone.WaitFor("[row] Bring your card"));
+        }
+
+        [Fact]
+        public void ServiceAndCustomerFormsCheckTheirFields()
+        {
+            LogInAsBusiness(Office("business"), "Services");
+            Phone.Tap("BtnAddService");
+            Phone.Tap("Save");
+            Phone.WaitFor("name is required");
+            Phone.Answer("OK");
+            Phone.Tap("icon-E14C");
+            Phone.Back();
+            Phone.Tap("Customers");
+            Phone.Tap("BtnAddEntity");
+            Phone.Answer("New customer");
+            Phone.Tap("Save");
+            Phone.WaitFor("name is required");
+            Phone.Answer("OK");
+            Phone.Type("entryCustomerName", "Al");
+            Phone.Type("entryCustomerEmail", "al@");
+            Phone.Tap("Save");
+            Phone.WaitFor("valid email");
+            Phone.Answer("OK");
+            Assert.Contains("[entry entryCustomerName] \"Al\"", Phone.Screen());
+        }
+    }
+}
