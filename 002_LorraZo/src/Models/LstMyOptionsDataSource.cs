@@ -37,7 +37,8 @@ namespace LorraZo.Models
                 list.Add(Item("customers", "\uE716", AppResources.BusinessProfilePageSettingsCustomers));
                 list.Add(Item("print", "\uE749", AppResources.BusinessProfilePageSettingsPrintPlaybill));
                 list.Add(Item("businessedition", "\uE8EC", AppResources.HomeOthersItemMenuBusinessEdition));
-                list.Add(Item("social", "\uE72D", AppResources.HomeOthersItemMenuShareToCustomers));
+                // HomeOthers shares the business text for the business role only.
+                list.Add(Item("social", "\uE72D", role == RoleType.Business ? AppResources.HomeOthersItemMenuShareToCustomers : AppResources.HomeOthersItemMenuShareToGeneric));
             }
             else if (role == RoleType.Customer)
             {
