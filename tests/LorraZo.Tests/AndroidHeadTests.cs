@@ -80,8 +80,7 @@ namespace LorraZo.Tests
             var tomorrow = DateTime.Today.AddDays(1);
             using (var http = new HttpClient())
             {
-                var login = http.PostAsJsonAsync(Backend + "/.auth/login/custom", new { username = email, password = "Str0ng!pass" }).Result.Content.ReadAsAsync<JObject>().Result;
-                http.DefaultRequestHeaders.Add("X-ZUMO-AUTH", (string)login["authenticationToken"]);
+                http.DefaultRequestHeaders.Add("X-ZUMO-AUTH", Token(email, "Str0ng!pass"));
                 var id = (string)http.PostAsJsonAsync(Backend + "/tables/Business", new { Businessname = shop, IsDisabled = false }).Result.Content.ReadAsAsync<JObject>().Result["Id"];
                 http.PostAsJsonAsync(Backend + "/tables/Customer", new { BusinessId = id, UserId = userId }).Wait();
                 http.PostAsJsonAsync(Backend + "/tables/Service", new { BusinessId = id, ServiceName = "Haircut", Duration = 30, Capacity = 1 }).Wait();

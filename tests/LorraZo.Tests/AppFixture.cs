@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Text;
+using System.Threading;
 using DeviceStandIn;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +51,42 @@ namespace LorraZo.Tests
                 + "%20Test&email=" + Uri.EscapeDataString(email) + "&phone=&address=&deviceid=&gender=&image=";
             using (var http = new HttpClient())
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<string>(http.GetStringAsync(Backend + "/api/AddUser?" + query).Result);
+        }
+
+        /// <summary>
+        /// A backend call as the signed-in user; returns the body.
+        /// </summary>
+        protected static string Send(string method, string path, string token, object body = null)
+        {
+            using (var http = new HttpClient())
+            using (var request = new HttpRequestMessage(new HttpMethod(method), Backend + path))
+            {
+                if (body != null)
+                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                request.Headers.Add("X-ZUMO-AUTH", token ?? "");
+                return http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        protected static string Token(string email, string password) =>
+            (string)JObject.Parse(Send("POST", "/.auth/login/custom", null, new { username = email, password }))["authenticationToken"];
+
+        /// <summary>
+        /// The backend's data (stubs/.run/data.json, rewritten on each change).
+        /// </summary>
+        protected static JObject Data()
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    return JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json")));
+                }
+                catch (Exception) when (i < 10)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         /// <summary>

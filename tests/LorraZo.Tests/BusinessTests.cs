@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using LorraZo.Views;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Extensions;
 using Xunit;
@@ -17,17 +15,7 @@ namespace LorraZo.Tests
         static readonly HttpClient Http = new HttpClient();
         string token, businessId;
 
-        string Send(HttpMethod method, string path, object body = null)
-        {
-            var request = new HttpRequestMessage(method, Backend + path);
-            if (token != null)
-                request.Headers.Add("X-ZUMO-AUTH", token);
-            if (body != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return Http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-        }
-
-        JArray Rows(string table) => JArray.Parse(Send(HttpMethod.Get, "/tables/" + table + "?$filter=BusinessId eq '" + businessId + "'"));
+        JArray Rows(string table) => JArray.Parse(Send("GET", "/tables/" + table + "?$filter=BusinessId eq '" + businessId + "'", token));
 
         /// <summary>
         /// A user of an office the portal has set up (disabled until registered in the app); returns the email.
@@ -37,8 +25,8 @@ namespace LorraZo.Tests
             var email = NewEmail();
             businessId = Guid.NewGuid().ToString();
             AddUser(email, Pw, role, businessId, "Bo");
-            token = (string)JObject.Parse(Send(HttpMethod.Post, "/.auth/login/custom", new { username = email, password = Pw }))["authenticationToken"];
-            Send(HttpMethod.Post, "/tables/Business", new { Id = businessId, Businessname = "Bo Barber", Address = "1 Main St", Phone = "555", Email = "bo@x.example", IsDisabled = true });
+            token = Token(email, Pw);
+            Send("POST", "/tables/Business", token, new { Id = businessId, Businessname = "Bo Barber", Address = "1 Main St", Phone = "555", Email = "bo@x.example", IsDisabled = true });
             return email;
         }
 
@@ -124,7 +112,7 @@ namespace LorraZo.Tests
         public void WorkingHoursShowTheWeek()
         {
             var email = Office("business");
-            Send(HttpMethod.Post, "/tables/Calendar", new { BusinessId = businessId, DayOfWeek = 1, StartTime = "09:00:00", EndTime = "13:00:00" });
+            Send("POST", "/tables/Calendar", token, new { BusinessId = businessId, DayOfWeek = 1, StartTime = "09:00:00", EndTime = "13:00:00" });
             LogInAsBusiness(email, "Working hours");
             var screen = Phone.WaitFor("[group] MONDAY");
             Assert.Matches(@"\[group\] MONDAY\s+\[row\] [^\n]*09:00[^\n]*13:00", screen);
@@ -179,7 +167,7 @@ namespace LorraZo.Tests
         public void MessageTemplatesAreLoadedPickedSavedAndDeleted()
         {
             var email = Office("business");
-            Send(HttpMethod.Post, "/tables/BusinessSetting", new { BusinessId = businessId, Name = "CustomizedMessage", Value = "Bring the form" });
+            Send("POST", "/tables/BusinessSetting", token, new { BusinessId = businessId, Name = "CustomizedMessage", Value = "Bring the form" });
             LogInAsBusiness(email, "Schedule");
             void Open() => Phone.Invoke(() => { Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(new SendMessagePopup()); });
             Open();

@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Threading;
 using LorraZo.Models;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -46,7 +40,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, "Str0ng!pass");
-            var auth = (string)JObject.Parse(Send("POST", "/.auth/login/custom", null, new { username = email, password = "Str0ng!pass" }))["authenticationToken"];
+            var auth = Token(email, "Str0ng!pass");
             Send("PATCH", "/tables/User/" + id, auth, new { MemberId = "m" + id });
             Send("POST", "/tables/Customer", auth, new { Id = "c" + id, UserId = id, BusinessId = "" });
             Send("POST", "/tables/Appointment", auth, Appointment(id, 9, "Anagrafe"));
@@ -57,7 +51,7 @@ namespace LorraZo.Tests
             Phone.Type("passwordEntry", "Str0ng!pass");
             Phone.Tap("btnLogin");
             Phone.WaitFor("Anagrafe [Comune]");
-            Assert.Equal("t" + id, (string)DataFile()["members"]["m" + id]["DeviceId"]);
+            Assert.Equal("t" + id, (string)Data()["members"]["m" + id]["DeviceId"]);
             Send("POST", "/tables/Appointment", auth, Appointment(id, 11, "Tributi"));
             Phone.Push(new Dictionary<string, object> { ["title"] = "Appointment" });
             Phone.WaitFor("Tributi [Comune]");
@@ -89,32 +83,5 @@ namespace LorraZo.Tests
             StartDate = DateTime.Today.AddHours(hour),
             EndDate = DateTime.Today.AddHours(hour).AddMinutes(30)
         };
-
-        static string Send(string method, string path, string auth, object body)
-        {
-            using (var http = new HttpClient())
-            using (var request = new HttpRequestMessage(new HttpMethod(method), Backend + path))
-            {
-                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                request.Headers.Add("X-ZUMO-AUTH", auth ?? "");
-                return http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-            }
-        }
-
-        // The backend that stubs/servers.sh starts keeps its data in stubs/.run/data.json (rewritten on each change).
-        static JObject DataFile()
-        {
-            for (int i = 0; ; i++)
-            {
-                try
-                {
-                    return JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json")));
-                }
-                catch (Exception) when (i < 10)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-        }
     }
 }

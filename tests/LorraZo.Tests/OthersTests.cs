@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using DeviceStandIn;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
@@ -49,7 +48,7 @@ namespace LorraZo.Tests
             AddUser(admin, Pw, "admin", business);
             AddUser(owner, Pw, "business", business);
             AddUser(customer, Pw, "customer");
-            Send("POST", "/tables/Business", Token(owner), new { Id = business, Businessname = "Menu shop" });
+            Send("POST", "/tables/Business", Token(owner, Pw), new { Id = business, Businessname = "Menu shop" });
             var manage = new[] { "Profile and settings", "Business profile", "Services", "Working hours", "Customers", "Print your poster", "Business edition" };
             var general = new[] { "Rate us", "Website", "Support", "About" };
             Phone.Start();
@@ -70,7 +69,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "admin");
-            Send("PATCH", "/tables/User/" + id, Token(email), new { MemberId = "m" + id });
+            Send("PATCH", "/tables/User/" + id, Token(email, Pw), new { MemberId = "m" + id });
             var photo = Path.Combine(Path.GetTempPath(), id + ".jpg");
             File.WriteAllBytes(photo, Encoding.ASCII.GetBytes("jpeg " + id));
             StartAndLogIn(email, Pw);
@@ -95,7 +94,7 @@ namespace LorraZo.Tests
             Idle();
             var url = Pref("UserProfileImgUri");
             Assert.Equal(File.ReadAllBytes(photo), new HttpClient().GetByteArrayAsync(url).Result);
-            Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(DataFile).Contains(url), 10000));
+            Assert.True(SpinWait.SpinUntil(() => Data().ToString().Contains(url), 10000));
             Phone.Tap("More");
             LogOut();
             Assert.Equal("", Pref("UserId"));
@@ -107,7 +106,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "customer");
-            var token = Token(email);
+            var token = Token(email, Pw);
             Send("POST", "/tables/Customer", token, new { Id = "c" + id, UserId = id, BusinessId = "", Firstname = "Ada" });
             OpenSettings(email);
             Phone.Tap("Personal details");
@@ -137,7 +136,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "customer");
-            var token = Token(email);
+            var token = Token(email, Pw);
             Send("POST", "/tables/Customer", token, new { Id = "c" + id, UserId = id, BusinessId = "" });
             OpenSettings(email);
             Phone.Tap("Privacy");
@@ -174,7 +173,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "admin");
-            Send("PATCH", "/tables/User/" + id, Token(email), new { MemberId = "m" + id, MobileKey = "k" + id });
+            Send("PATCH", "/tables/User/" + id, Token(email, Pw), new { MemberId = "m" + id, MobileKey = "k" + id });
             StartAndLogIn(email, Pw);
             Phone.Invoke(() => App.IsPortal = true);
             Phone.Tap("More");
@@ -257,22 +256,5 @@ namespace LorraZo.Tests
         }
 
         string Pref(string key) => Phone.Invoke(() => Preferences.Get(key, ""));
-
-        static string Token(string email) =>
-            (string)JObject.Parse(Send("POST", "/.auth/login/custom", null, new { username = email, password = Pw }))["authenticationToken"];
-
-        static string Send(string method, string path, string token, object body = null)
-        {
-            using (var http = new HttpClient())
-            using (var request = new HttpRequestMessage(new HttpMethod(method), Backend + path))
-            {
-                if (body != null)
-                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                request.Headers.Add("X-ZUMO-AUTH", token ?? "");
-                return http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-            }
-        }
-
-        static readonly string DataFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json");
     }
 }

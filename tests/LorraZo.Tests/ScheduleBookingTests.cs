@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -43,7 +42,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             businessId = Guid.NewGuid().ToString();
             AddUser(email, Pw, "business", businessId, "Bo");
-            token = (string)Send("POST", "/.auth/login/custom", new { username = email, password = Pw })["authenticationToken"];
+            token = Token(email, Pw);
             Send("POST", "/tables/Business", new { Id = businessId, Businessname = "Shop " + tag, Description = "Barber" });
             serviceId = (string)Send("POST", "/tables/Service", new { BusinessId = businessId, ServiceName = "Cut " + tag, Duration = 30, Capacity = capacity, Color = "#FF0000" })["Id"];
             foreach (var d in day == null ? Enumerable.Range(0, 7) : new[] { day.Value })
@@ -75,14 +74,7 @@ namespace LorraZo.Tests
             JToken found = null;
             Until(() =>
             {
-                try
-                {
-                    found = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json")))["messages"]
-                        .LastOrDefault(m => (string)m["kind"] == kind && texts.All(m.ToString().Contains));
-                }
-                catch (JsonException)
-                {
-                }
+                found = Data()["messages"].LastOrDefault(m => (string)m["kind"] == kind && texts.All(m.ToString().Contains));
                 return found != null;
             });
             return found;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using DeviceStandIn;
 using Xamarin.Essentials;
 using Xunit;
@@ -88,7 +87,7 @@ namespace LorraZo.Tests
             Phone.Tap("btnReset");
             Fails("sending you an email");
             Phone.WaitFor("[button] Log in");
-            Assert.Contains("\"otp\": \"" + id + "\"", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/.run/data.json")));
+            Assert.Contains("\"otp\": \"" + id + "\"", Data().ToString());
         }
 
         [Fact]
