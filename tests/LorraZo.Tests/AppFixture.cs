@@ -26,6 +26,9 @@ namespace LorraZo.Tests
         {
             Environment.SetEnvironmentVariable("LORRAZO_DEVICE_DIR", DeviceDir);
             WipeDevice();
+            // A phone start is a new process: the app's statics start as declared.
+            App.FirstStart = true;
+            App.IsBusinessRole = App.HasCalendar = App.HasService = App.PushRefreshSchedule = false;
         }
 
         /// <summary>

@@ -19,9 +19,6 @@ namespace LorraZo.Tests
         readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
         string token, businessId, customerId, serviceId;
 
-        // Each phone start is a new process on a device: the app's first-start work runs again.
-        public ScheduleBookingTests() => App.FirstStart = true;
-
         JToken Send(string method, string path, object body = null)
         {
             var request = new HttpRequestMessage(new HttpMethod(method), Backend + path);
