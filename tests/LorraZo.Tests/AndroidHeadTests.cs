@@ -50,6 +50,7 @@ namespace LorraZo.Tests
             LogIn(email);
             Phone.WaitFor("Your municipality's portal");
             Phone.WaitFor("[status bar #FFEFEFF4, dark icons]");
+            Idle();
             try
             {
                 Phone.NightMode(true);
@@ -62,6 +63,7 @@ namespace LorraZo.Tests
             {
                 Config.UiMode = UiMode.TypeNormal | UiMode.NightNo;
             }
+            Idle();
             Phone.Dispose();
             using (var again = new Phone())
             {

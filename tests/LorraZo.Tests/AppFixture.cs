@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using DeviceStandIn;
+using Rg.Plugins.Popup.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -104,6 +105,12 @@ namespace LorraZo.Tests
             Phone.Tap("btnLogin");
             Phone.WaitFor("[tabs]");
         }
+
+        /// <summary>
+        /// Waits until the first start's work is done and no popup (the sync's) shows, as a user does before closing
+        /// the app: a phone stopped in the middle of a push pushes the same change again on its next start.
+        /// </summary>
+        protected void Idle() => Assert.True(SpinWait.SpinUntil(() => Phone.Invoke(() => !App.FirstStart && PopupNavigation.Instance.PopupStack.Count == 0), 30000));
 
         public void Dispose() => Phone.Dispose();
     }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Threading;
 using LorraZo.Views;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Extensions;
@@ -35,7 +34,7 @@ namespace LorraZo.Tests
             StartAndLogIn(email, Pw);
             Phone.WaitFor("complete the setup");
             Phone.Answer("OK");
-            Settle();
+            Idle();
             Phone.Tap("More");
             Phone.Tap(menu);
         }
@@ -44,14 +43,12 @@ namespace LorraZo.Tests
         {
             StartAndLogIn(email, Pw);
             Phone.WaitFor("Welcome");
+            Idle();
             Phone.Swipe();
             Phone.Swipe();
             Phone.Tap("Download");
-            Settle();
+            Idle();
         }
-
-        // The first start's work (customer rows for every office, the user's row) ends before the user goes on.
-        void Settle() => Assert.True(SpinWait.SpinUntil(() => !Phone.Invoke(() => App.FirstStart), 30000));
 
         [Fact]
         public void RegisteringTheOfficeMakesTheUserABusiness()

@@ -51,6 +51,7 @@ namespace LorraZo.Tests
             Phone.Type("passwordEntry", "Str0ng!pass");
             Phone.Tap("btnLogin");
             Phone.WaitFor("Anagrafe [Comune]");
+            Idle();
             Assert.Equal("t" + id, (string)Data()["members"]["m" + id]["DeviceId"]);
             Send("POST", "/tables/Appointment", auth, Appointment(id, 11, "Tributi"));
             Phone.Push(new Dictionary<string, object> { ["title"] = "Appointment" });

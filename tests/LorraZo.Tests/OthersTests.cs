@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using DeviceStandIn;
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -208,8 +207,6 @@ namespace LorraZo.Tests
             Idle();
             Phone.Back();
         }
-
-        void Idle() => Assert.True(SpinWait.SpinUntil(() => Phone.Invoke(() => !App.FirstStart && PopupNavigation.Instance.PopupStack.Count == 0), 30000));
 
         void OpenSettings(string customer)
         {

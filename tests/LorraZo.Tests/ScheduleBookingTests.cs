@@ -225,6 +225,7 @@ namespace LorraZo.Tests
             AddUser(email, Pw);
             StartAndLogIn(email, Pw);
             Until(() => Preferences.Get("Role", "") == "customer");
+            Idle();
             Phone.Dispose();
             App.FirstStart = true;
             using (var again = new Phone())

@@ -17,6 +17,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             AddUser(email, "Str0ng!pass", "customer");
             StartAndLogIn(email, "Str0ng!pass");
+            Idle();
             Phone.Dispose();
             using (var again = new DeviceStandIn.Phone())
             {
