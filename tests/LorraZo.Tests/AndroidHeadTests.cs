@@ -104,6 +104,7 @@ namespace LorraZo.Tests
             Phone.Invoke(() => App.IsAppIOEnabled = false);
             LogIn(email);
             Phone.WaitFor("[tabs]");
+            Idle();
             Phone.Tap("More");
             Phone.Tap("Profile and settings");
             Phone.Tap("Personal details");
