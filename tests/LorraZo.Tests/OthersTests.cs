@@ -198,6 +198,7 @@ namespace LorraZo.Tests
         {
             Phone.WaitFor("[carousel");
             Back();
+            Idle();
         }
 
         // Back once the schedule's first start and syncs are over: meanwhile the schedule shows the wizard again on
