@@ -107,10 +107,17 @@ namespace LorraZo.Tests
         }
 
         /// <summary>
-        /// Waits until the first start's work is done and no popup (the sync's) shows, as a user does before closing
-        /// the app: a phone stopped in the middle of a push pushes the same change again on its next start.
+        /// Waits until the first start's work is done and no popup (the sync's) shows, as a user does before going on:
+        /// the back key would close the popup, and a phone stopped in the middle of a push pushes the same change again
+        /// on its next start. The schedule syncs 100 ms after it appears, so the wait is made again after that.
         /// </summary>
-        protected void Idle() => Assert.True(SpinWait.SpinUntil(() => Phone.Invoke(() => !App.FirstStart && PopupNavigation.Instance.PopupStack.Count == 0), 30000));
+        protected void Idle()
+        {
+            Func<bool> idle = () => Phone.Invoke(() => !App.FirstStart && PopupNavigation.Instance.PopupStack.Count == 0);
+            Assert.True(SpinWait.SpinUntil(idle, 30000));
+            Thread.Sleep(250);
+            Assert.True(SpinWait.SpinUntil(idle, 30000));
+        }
 
         public void Dispose() => Phone.Dispose();
     }

@@ -99,8 +99,10 @@ namespace LorraZo.Tests
             Phone.WaitFor("Confirm booking");
         }
 
+        // Books once the page's own sync is over: its busy popup covers the page until then.
         void Book(string slot)
         {
+            Idle();
             TapWhen(slot);
             Phone.Tap("Confirm booking");
             Phone.Answer("Yes");
