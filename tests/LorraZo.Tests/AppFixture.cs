@@ -4,9 +4,9 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using DeviceStandIn;
-using Rg.Plugins.Popup.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

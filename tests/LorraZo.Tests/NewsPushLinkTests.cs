@@ -15,6 +15,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             AddUser(email, "Str0ng!pass");
             StartAndLogIn(email, "Str0ng!pass");
+            Idle();
             Phone.Tap("News");
             Phone.WaitFor("Nuovi orari dello sportello anagrafe");
             Phone.Tap("Tab2");
@@ -22,6 +23,7 @@ namespace LorraZo.Tests
             Phone.Tap("Tab1");
             Phone.Invoke(() => App.db.DeleteAll<NewsListTable>());
             Phone.Tap("Schedule");
+            Idle();
             Phone.Tap("News");
             Phone.WaitFor("There is nothing to show yet.");
             Phone.Pull();
@@ -64,6 +66,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             var id = AddUser(email, "Str0ng!pass");
             StartAndLogIn(email, "Str0ng!pass");
+            Idle();
             Phone.DeepLink("https://www.municipal-app.example/start/" + id);
             Phone.DeepLink("https://other.example/dlink/" + id);
             Assert.Equal("", Phone.Invoke(() => App.DeepLinkCase));

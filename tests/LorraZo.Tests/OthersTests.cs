@@ -72,6 +72,7 @@ namespace LorraZo.Tests
             var photo = Path.Combine(Path.GetTempPath(), id + ".jpg");
             File.WriteAllBytes(photo, Encoding.ASCII.GetBytes("jpeg " + id));
             StartAndLogIn(email, Pw);
+            Idle();
             Phone.Tap("More");
             Phone.Tap("Profile and settings");
             Phone.Photo(photo);
@@ -156,6 +157,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             AddUser(email, Pw, "admin");
             StartAndLogIn(email, Pw);
+            Idle();
             Phone.Tap("More");
             Phone.Tap("About");
             foreach (var (cell, url) in new[] { ("Terms of Service", Site + "terms"), ("Privacy Policy", Backend + "/privacy_mobile"), ("Credits", Site + "credits") })
@@ -174,6 +176,7 @@ namespace LorraZo.Tests
             var id = AddUser(email, Pw, "admin");
             Send("PATCH", "/tables/User/" + id, Token(email, Pw), new { MemberId = "m" + id, MobileKey = "k" + id });
             StartAndLogIn(email, Pw);
+            Idle();
             Phone.Invoke(() => App.IsPortal = true);
             Phone.Tap("More");
             Phone.Tap("Profile and settings");

@@ -81,7 +81,7 @@ namespace LorraZo.Tests
         void LogIn(string email)
         {
             StartAndLogIn(email, Pw);
-            Until(() => !Phone.Invoke(() => App.FirstStart) && !Phone.Screen().Contains("[busy]"));
+            Idle();
         }
 
         void TapWhen(string text)
