@@ -27,14 +27,14 @@ namespace LorraZo.Droid
             {
                 tenant = JObject.Parse(reader.ReadToEnd());
             }
-            string backend = Environment.GetEnvironmentVariable("LORRAZO_BACKEND");
+            string backend = System.Environment.GetEnvironmentVariable("LORRAZO_BACKEND");
             App.MainName = (string)tenant["MainName"];
             App.Istance = (string)tenant["Istance"];
             App.ApplicationURLTenant = backend ?? (string)tenant["ApplicationURLTenant"];
             App.CdPortal = backend ?? (string)tenant["CdPortal"];
             App.GPortal = backend ?? (string)tenant["GPortal"];
             App.CodiceIPA = (string)tenant["CodiceIPA"];
-            App.AzureStorageConnection = Environment.GetEnvironmentVariable("LORRAZO_BLOB") ?? (string)tenant["AzureStorageConnection"];
+            App.AzureStorageConnection = System.Environment.GetEnvironmentVariable("LORRAZO_BLOB") ?? (string)tenant["AzureStorageConnection"];
             App.PrimaryColor = (string)tenant["PrimaryColor"];
             App.SecondaryColor = (string)tenant["SecondaryColor"];
             App.IsPortal = (bool)tenant["IsPortal"];

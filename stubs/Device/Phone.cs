@@ -9,12 +9,12 @@ using System.Linq;
 using System.Threading;
 using Android.Content.Res;
 using Android.OS;
-using Android.Provider;
 using LorraZo.Droid;
 using Plugin.FacebookClient;
 using Plugin.FirebasePushNotification;
 using Plugin.GoogleClient;
 using Plugin.GoogleClient.Shared;
+using Newtonsoft.Json.Linq;
 using Plugin.Media;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
@@ -340,29 +340,25 @@ namespace DeviceStandIn
         /// </summary>
         public void Facebook(string id, string email, string name, string picture = null)
         {
-            FacebookClientManager.NextAccount = id == null ? null : new FacebookUser
+            FacebookClientManager.NextAccount = id == null ? null : new JObject
             {
-                Id = id,
-                Email = email,
-                Name = name,
-                FirstName = FirstName(name),
-                LastName = LastName(name),
-                Picture = new Uri(picture ?? "https://photos.example/" + id + ".jpg")
+                ["id"] = id,
+                ["email"] = email,
+                ["name"] = name,
+                ["first_name"] = FirstName(name),
+                ["last_name"] = LastName(name),
+                ["picture"] = new JObject { ["data"] = new JObject { ["url"] = picture ?? "https://photos.example/" + id + ".jpg" } }
             };
         }
 
         /// <summary>
         /// Adds a contact to the phone's address book.
         /// </summary>
-        public void Contact(string name, string email, string phone, string photoPath = null)
+        public void Contact(string name, string email, string phone)
         {
-            Invoke(() => AddressBook.Contacts.Add(new DeviceContact
-            {
-                Name = name,
-                Emails = string.IsNullOrEmpty(email) ? new string[0] : new[] { email },
-                PhoneNumbers = string.IsNullOrEmpty(phone) ? new string[0] : new[] { phone },
-                PhotoPath = photoPath
-            }));
+            Invoke(() => Contacts.OnDevice.Add(new Contact(null, null, null, null, null, null,
+                string.IsNullOrEmpty(phone) ? new ContactPhone[0] : new[] { new ContactPhone(phone) },
+                string.IsNullOrEmpty(email) ? new ContactEmail[0] : new[] { new ContactEmail(email) }, name)));
         }
 
         public void Dispose()

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Microsoft.WindowsAzure.MobileServices.Sync;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -19,12 +20,14 @@ namespace Microsoft.WindowsAzure.MobileServices
         public MobileServiceClient(string mobileAppUri)
         {
             baseUri = new Uri(mobileAppUri.TrimEnd('/') + "/");
-            SyncContext = new MobileServiceSyncContext(this);
+            Context = new MobileServiceSyncContext(this);
         }
 
         public MobileServiceUser CurrentUser { get; set; }
 
-        public MobileServiceSyncContext SyncContext { get; }
+        public IMobileServiceSyncContext SyncContext => Context;
+
+        internal MobileServiceSyncContext Context { get; }
 
         // POST /.auth/login/{provider} with the provider's token (for "custom": username and password).
         public async Task<MobileServiceUser> LoginAsync(string provider, JObject token)
@@ -50,9 +53,9 @@ namespace Microsoft.WindowsAzure.MobileServices
             return result == null ? default(T) : result.ToObject<T>();
         }
 
-        public MobileServiceTable<T> GetTable<T>() => new MobileServiceTable<T>(this);
+        public IMobileServiceTable<T> GetTable<T>() => new MobileServiceTable<T>(this);
 
-        public MobileServiceSyncTable<T> GetSyncTable<T>() => new MobileServiceSyncTable<T>(this);
+        public IMobileServiceSyncTable<T> GetSyncTable<T>() => new MobileServiceSyncTable<T>(this);
 
         internal async Task<JToken> SendAsync(HttpMethod method, string path, JToken body)
         {

@@ -6,11 +6,37 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
+using Microsoft.WindowsAzure.MobileServices.Sync;
 using Newtonsoft.Json.Linq;
+
+namespace Microsoft.WindowsAzure.MobileServices.Sync
+{
+    public interface IMobileServiceSyncContext
+    {
+        bool IsInitialized { get; }
+    }
+
+    // The offline store the sync context keeps its rows in.
+    public interface IMobileServiceLocalStore
+    {
+    }
+}
 
 namespace Microsoft.WindowsAzure.MobileServices
 {
-    public class MobileServiceSyncContext
+    public static class MobileServiceSyncContextExtensions
+    {
+        public static Task InitializeAsync(this IMobileServiceSyncContext context, IMobileServiceLocalStore store)
+        {
+            ((MobileServiceSyncContext)context).Store = (MobileServiceSQLiteStore)store;
+            return Task.CompletedTask;
+        }
+
+        public static Task PushAsync(this IMobileServiceSyncContext context) => ((MobileServiceSyncContext)context).PushAsync();
+    }
+
+    internal class MobileServiceSyncContext : IMobileServiceSyncContext
     {
         readonly MobileServiceClient client;
         internal readonly SemaphoreSlim Busy = new SemaphoreSlim(1, 1);
@@ -20,15 +46,9 @@ namespace Microsoft.WindowsAzure.MobileServices
             this.client = client;
         }
 
-        internal MobileServiceSQLiteStore Store { get; private set; }
+        internal MobileServiceSQLiteStore Store { get; set; }
 
         public bool IsInitialized => Store != null;
-
-        public Task InitializeAsync(MobileServiceSQLiteStore store)
-        {
-            Store = store;
-            return Task.CompletedTask;
-        }
 
         public async Task PushAsync()
         {

@@ -5,13 +5,52 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
+using Microsoft.WindowsAzure.MobileServices.Sync;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 
+namespace Microsoft.WindowsAzure.MobileServices.Sync
+{
+    public interface IMobileServiceSyncTable
+    {
+    }
+
+    public interface IMobileServiceSyncTable<T> : IMobileServiceSyncTable
+    {
+        Task<IEnumerable<T>> ReadAsync();
+
+        Task<T> LookupAsync(string id);
+
+        Task InsertAsync(T instance);
+
+        Task UpdateAsync(T instance);
+
+        Task DeleteAsync(T instance);
+    }
+}
+
 namespace Microsoft.WindowsAzure.MobileServices
 {
-    public class MobileServiceSyncTable<T>
+    public static class MobileServiceSyncTableExtensions
+    {
+        // Each pull is a full one: the query id (incremental sync) is not kept.
+        public static Task PullAsync(this IMobileServiceSyncTable table, string queryId, string query) =>
+            ((MobileServiceSyncTable)table).PullAsync(query);
+
+        public static Task PurgeAsync(this IMobileServiceSyncTable table, bool force) =>
+            ((MobileServiceSyncTable)table).PurgeAsync(force);
+    }
+
+    internal abstract class MobileServiceSyncTable : IMobileServiceSyncTable
+    {
+        internal abstract Task PullAsync(string query);
+
+        internal abstract Task PurgeAsync(bool force);
+    }
+
+    internal class MobileServiceSyncTable<T> : MobileServiceSyncTable, IMobileServiceSyncTable<T>
     {
         readonly MobileServiceClient client;
         readonly string name = typeof(T).Name;
@@ -27,7 +66,7 @@ namespace Microsoft.WindowsAzure.MobileServices
             {
                 throw new InvalidOperationException("SyncContext is not yet initialized.");
             }
-            return client.SyncContext.Store.Open();
+            return client.Context.Store.Open(name);
         }
 
         public Task<IEnumerable<T>> ReadAsync()
@@ -80,7 +119,7 @@ namespace Microsoft.WindowsAzure.MobileServices
 
         // Pending changes are pushed first; then the local table holds what the server returns for the query,
         // except rows changed locally in the meantime.
-        public async Task PullAsync(string query)
+        internal override async Task PullAsync(string query)
         {
             var table = name;
             bool hasPending;
@@ -90,9 +129,9 @@ namespace Microsoft.WindowsAzure.MobileServices
             }
             if (hasPending)
             {
-                await client.SyncContext.PushAsync();
+                await client.Context.PushAsync();
             }
-            await client.SyncContext.Busy.WaitAsync();
+            await client.Context.Busy.WaitAsync();
             try
             {
                 var rows = (JArray)await client.SendAsync(HttpMethod.Get, "tables/" + name + MobileServiceClient.QueryString(query), null);
@@ -118,16 +157,21 @@ namespace Microsoft.WindowsAzure.MobileServices
             }
             finally
             {
-                client.SyncContext.Busy.Release();
+                client.Context.Busy.Release();
             }
         }
 
-        // Drops the table's rows and pending changes from the offline store.
-        public Task PurgeAsync()
+        // Drops the table's rows from the offline store; it refuses a table with pending changes unless forced,
+        // which discards them.
+        internal override Task PurgeAsync(bool force)
         {
             var table = name;
             using (var db = Open())
             {
+                if (!force && db.Table<StoreOperation>().Where(o => o.TableName == table).Count() > 0)
+                {
+                    throw new InvalidOperationException("The table cannot be purged because it has pending operations.");
+                }
                 db.Execute("DELETE FROM items WHERE TableName = ?", table);
                 db.Execute("DELETE FROM operations WHERE TableName = ?", table);
             }

@@ -9,7 +9,18 @@ using Newtonsoft.Json.Linq;
 
 namespace Microsoft.WindowsAzure.MobileServices
 {
-    public class MobileServiceTable<T>
+    public interface IMobileServiceTable<T>
+    {
+        Task<IEnumerable<U>> ReadAsync<U>(string query);
+
+        Task<T> LookupAsync(object id);
+
+        Task UpdateAsync(T instance);
+
+        Task DeleteAsync(T instance);
+    }
+
+    internal class MobileServiceTable<T> : IMobileServiceTable<T>
     {
         readonly MobileServiceClient client;
         readonly string path = "tables/" + typeof(T).Name;
@@ -19,12 +30,12 @@ namespace Microsoft.WindowsAzure.MobileServices
             this.client = client;
         }
 
-        public async Task<IEnumerable<T>> ReadAsync(string query) =>
-            (await client.SendAsync(HttpMethod.Get, path + MobileServiceClient.QueryString(query), null)).ToObject<List<T>>();
+        public async Task<IEnumerable<U>> ReadAsync<U>(string query) =>
+            (await client.SendAsync(HttpMethod.Get, path + MobileServiceClient.QueryString(query), null)).ToObject<List<U>>();
 
         // An unknown id is the server's 404, as MobileServiceInvalidOperationException.
-        public async Task<T> LookupAsync(string id) =>
-            (await client.SendAsync(HttpMethod.Get, path + "/" + Uri.EscapeDataString(id ?? ""), null)).ToObject<T>();
+        public async Task<T> LookupAsync(object id) =>
+            (await client.SendAsync(HttpMethod.Get, path + "/" + Uri.EscapeDataString(id?.ToString() ?? ""), null)).ToObject<T>();
 
         public async Task UpdateAsync(T item)
         {

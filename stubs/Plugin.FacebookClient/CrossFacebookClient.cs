@@ -1,60 +1,72 @@
-// Stand-in for the Plugin.FacebookClient package (not served here): a sign-in that mirrors Plugin.GoogleClient's;
-// the device stand-in answers it with FacebookClientManager.NextAccount.
+// Stand-in for the Plugin.FacebookClient package (not served here): only the members LorraZo calls. The user's
+// profile is the device's: the device stand-in sets FacebookClientManager.NextAccount.
 using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace Plugin.FacebookClient
 {
+    public enum FacebookPermissionType
+    {
+        Read,
+        Publish
+    }
+
     public enum FacebookActionStatus
     {
         Canceled,
-        Completed
-    }
-
-    public class FacebookUser
-    {
-        public string Id { get; set; }
-
-        public string Name { get; set; }
-
-        public string FirstName { get; set; }
-
-        public string LastName { get; set; }
-
-        public string Email { get; set; }
-
-        public Uri Picture { get; set; }
+        Unauthorized,
+        Completed,
+        Error
     }
 
     public class FacebookResponse<T>
     {
-        public FacebookResponse(FacebookActionStatus status, T data)
+        public FacebookResponse(T data, FacebookActionStatus status, string msg = "")
         {
-            Status = status;
             Data = data;
+            Status = status;
+            Message = msg;
         }
 
-        public FacebookActionStatus Status { get; }
+        public T Data { get; set; }
 
-        public T Data { get; }
+        public FacebookActionStatus Status { get; set; }
+
+        public string Message { get; set; }
     }
 
-    public class FacebookClientManager
+    public interface IFacebookClient
     {
-        // Device hook: the account the user signs in with; null when the user cancels.
-        public static FacebookUser NextAccount { get; set; }
+        Task<FacebookResponse<string>> RequestUserDataAsync(string[] fields, string[] permissions, FacebookPermissionType permissionType = FacebookPermissionType.Read);
+    }
 
-        public Task<FacebookResponse<FacebookUser>> LoginAsync()
+    public class FacebookClientManager : IFacebookClient
+    {
+        // Device hook: the profile of the account the user signs in with, as the Graph API names its fields
+        // (id, name, first_name, last_name, email, picture.data.url); null when the user cancels.
+        public static JObject NextAccount { get; set; }
+
+        // Signs in, then answers the requested fields of the profile as JSON; the email only with its permission.
+        public Task<FacebookResponse<string>> RequestUserDataAsync(string[] fields, string[] permissions, FacebookPermissionType permissionType = FacebookPermissionType.Read)
         {
             var account = NextAccount;
-            return Task.FromResult(account == null
-                ? new FacebookResponse<FacebookUser>(FacebookActionStatus.Canceled, null)
-                : new FacebookResponse<FacebookUser>(FacebookActionStatus.Completed, account));
+            if (account == null)
+            {
+                return Task.FromResult(new FacebookResponse<string>(null, FacebookActionStatus.Canceled));
+            }
+            var data = new JObject();
+            foreach (var field in fields.Where(f => account[f] != null && (f != "email" || permissions.Contains("email"))))
+            {
+                data[field] = account[field].DeepClone();
+            }
+            return Task.FromResult(new FacebookResponse<string>(data.ToString(), FacebookActionStatus.Completed));
         }
     }
 
-    public static class CrossFacebookClient
+    public class CrossFacebookClient
     {
-        public static FacebookClientManager Current { get; } = new FacebookClientManager();
+        public static IFacebookClient Current { get; } = new FacebookClientManager();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net.Http;
 using LorraZo.Views;
 using Newtonsoft.Json.Linq;
@@ -145,10 +144,8 @@ namespace LorraZo.Tests
         [Fact]
         public void CustomerIsImportedFromTheContacts()
         {
-            var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
-            File.WriteAllBytes(photo, Guid.NewGuid().ToByteArray());
             LogInAsBusiness(Office("business"), "Customers");
-            Phone.Contact("Eve Evans", "eve@x.example", "555 1234", photo);
+            Phone.Contact("Eve Evans", "eve@x.example", "555 1234");
             Phone.Tap("BtnAddEntity");
             Phone.Answer("Import from contacts");
             Phone.Tap("Eve Evans");
@@ -156,8 +153,6 @@ namespace LorraZo.Tests
             Assert.Contains("[entry entryCustomerPhone] \"555 1234\"", screen);
             Phone.Tap("Save");
             Phone.WaitFor("[row] Eve Evans | eve@x.example");
-            var blob = "http://127.0.0.1:10000/devstoreaccount1/platform/" + Phone.Invoke(() => App.Istance) + "/" + Path.GetFileName(photo);
-            Assert.Equal(File.ReadAllBytes(photo), Http.GetByteArrayAsync(blob).Result);
         }
 
         [Fact]

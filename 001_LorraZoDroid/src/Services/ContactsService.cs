@@ -1,32 +1,29 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.Provider;
 using LorraZo.Models;
 using LorraZo.Services;
 
 namespace LorraZo.Droid.Services
 {
     /// <summary>
-    /// Reads the phone's address book, raising OnContactLoaded for each contact.
+    /// Reads the phone's address book, raising OnContactLoaded for each contact (the address book gives no photo).
     /// </summary>
     public class ContactsService : IContactsService
     {
         public event EventHandler<ContactEventArgs> OnContactLoaded;
 
-        public Task RetrieveContactsAsync()
+        public async Task RetrieveContactsAsync()
         {
-            foreach (var contact in AddressBook.Contacts.ToList())
+            foreach (var contact in await Xamarin.Essentials.Contacts.GetAllAsync())
             {
                 OnContactLoaded?.Invoke(this, new ContactEventArgs(new Contact
                 {
-                    Name = contact.Name,
-                    Emails = contact.Emails,
-                    PhoneNumbers = contact.PhoneNumbers,
-                    Image = contact.PhotoPath
+                    Name = contact.DisplayName,
+                    Emails = contact.Emails.Select(e => e.EmailAddress).ToArray(),
+                    PhoneNumbers = contact.Phones.Select(p => p.PhoneNumber).ToArray()
                 }));
             }
-            return Task.CompletedTask;
         }
     }
 }

@@ -5,6 +5,7 @@ namespace LorraZo.Services
 	using LorraZo.Abstractions;
 	using LorraZo.Models;
 	using Microsoft.WindowsAzure.MobileServices;
+	using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
 	using Newtonsoft.Json.Linq;
 	using Xamarin.Essentials;
 
@@ -21,7 +22,15 @@ namespace LorraZo.Services
 		{
 			if (!client.SyncContext.IsInitialized)
 			{
-				await client.SyncContext.InitializeAsync(new MobileServiceSQLiteStore(App.dbPathsync));
+				var store = new MobileServiceSQLiteStore(App.dbPathsync);
+				store.DefineTable<Business>();
+				store.DefineTable<Service>();
+				store.DefineTable<Customer>();
+				store.DefineTable<Calendar>();
+				store.DefineTable<Appointment>();
+				store.DefineTable<User>();
+				store.DefineTable<BusinessSetting>();
+				await client.SyncContext.InitializeAsync(store);
 			}
 		}
 
@@ -94,7 +103,7 @@ namespace LorraZo.Services
 		{
 			if (string.IsNullOrEmpty(table) || string.Equals(table, typeof(T).Name, StringComparison.OrdinalIgnoreCase))
 			{
-				return client.GetSyncTable<T>().PullAsync(query);
+				return client.GetSyncTable<T>().PullAsync(null, query);
 			}
 			return Task.CompletedTask;
 		}
@@ -107,13 +116,13 @@ namespace LorraZo.Services
 		public async Task PurgeOfflineCacheAsync()
 		{
 			await InitializeAsync();
-			await client.GetSyncTable<Business>().PurgeAsync();
-			await client.GetSyncTable<Service>().PurgeAsync();
-			await client.GetSyncTable<Customer>().PurgeAsync();
-			await client.GetSyncTable<Calendar>().PurgeAsync();
-			await client.GetSyncTable<Appointment>().PurgeAsync();
-			await client.GetSyncTable<User>().PurgeAsync();
-			await client.GetSyncTable<BusinessSetting>().PurgeAsync();
+			await client.GetSyncTable<Business>().PurgeAsync(true);
+			await client.GetSyncTable<Service>().PurgeAsync(true);
+			await client.GetSyncTable<Customer>().PurgeAsync(true);
+			await client.GetSyncTable<Calendar>().PurgeAsync(true);
+			await client.GetSyncTable<Appointment>().PurgeAsync(true);
+			await client.GetSyncTable<User>().PurgeAsync(true);
+			await client.GetSyncTable<BusinessSetting>().PurgeAsync(true);
 		}
 	}
 }

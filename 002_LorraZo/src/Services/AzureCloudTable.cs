@@ -5,6 +5,7 @@ namespace LorraZo.Services
 	using System.Threading.Tasks;
 	using LorraZo.Abstractions;
 	using Microsoft.WindowsAzure.MobileServices;
+	using Microsoft.WindowsAzure.MobileServices.Sync;
 
 	/// <summary>
 	/// A table of the offline cache (pushed by the next sync), with online reads and writes that go to the server
@@ -12,8 +13,8 @@ namespace LorraZo.Services
 	/// </summary>
 	public class AzureCloudTable<T> : ICloudTable<T>
 	{
-		readonly MobileServiceTable<T> table;
-		readonly MobileServiceSyncTable<T> syncTable;
+		readonly IMobileServiceTable<T> table;
+		readonly IMobileServiceSyncTable<T> syncTable;
 
 		public AzureCloudTable(MobileServiceClient client)
 		{
@@ -39,7 +40,7 @@ namespace LorraZo.Services
 		// query: "$filter=..." as the server takes it.
 		public async Task<ICollection<T>> ReadFilteredItemsOnlineAsync(string query)
 		{
-			return (await table.ReadAsync(query)).ToList();
+			return (await table.ReadAsync<T>(query)).ToList();
 		}
 
 		public Task CreateItemAsync(T item)

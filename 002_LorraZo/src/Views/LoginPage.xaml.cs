@@ -528,14 +528,20 @@ namespace LorraZo.Views
             isFacebookAccess = true;
             try
             {
-                var result = await Plugin.FacebookClient.CrossFacebookClient.Current.LoginAsync();
+                var result = await Plugin.FacebookClient.CrossFacebookClient.Current.RequestUserDataAsync(
+                    new[] { "id", "name", "first_name", "last_name", "email", "picture" }, new[] { "email" });
                 if (result.Status == Plugin.FacebookClient.FacebookActionStatus.Canceled)
                     return;
 
-                if (result.Data != null)
+                if (result.Status == Plugin.FacebookClient.FacebookActionStatus.Completed)
                 {
+                    var profile = Newtonsoft.Json.Linq.JObject.Parse(result.Data);
+                    string fbId = (string)profile["id"], fbEmail = (string)profile["email"], fbName = (string)profile["name"];
+                    string fbFirstName = (string)profile["first_name"], fbLastName = (string)profile["last_name"];
+                    string fbPicture = (string)profile["picture"]?["data"]?["url"];
+
                     IDictionary<string, string> dict = new Dictionary<string, string>();
-                    dict.Add("username", result.Data.Email);
+                    dict.Add("username", fbEmail);
 
                     client = new MobileServiceClient(App.ApplicationURLTenant);
                     var userexists = new ResultUserExists();
@@ -548,20 +554,20 @@ namespace LorraZo.Views
                     {
                         IDictionary<string, string> dictsocial = new Dictionary<string, string>();
                         dictsocial.Add("businessid", "");
-                        dictsocial.Add("username", result.Data.Email);
+                        dictsocial.Add("username", fbEmail);
                         dictsocial.Add("password", Guid.NewGuid().ToString().Replace("-", ""));
                         dictsocial.Add("provider", "facebook");
-                        dictsocial.Add("token", result.Data.Id);
+                        dictsocial.Add("token", fbId);
                         dictsocial.Add("role", "");
-                        dictsocial.Add("firstname", result.Data.FirstName);
-                        dictsocial.Add("lastname", result.Data.LastName);
-                        dictsocial.Add("fullname", result.Data.Name);
-                        dictsocial.Add("email", result.Data.Email);
+                        dictsocial.Add("firstname", fbFirstName);
+                        dictsocial.Add("lastname", fbLastName);
+                        dictsocial.Add("fullname", fbName);
+                        dictsocial.Add("email", fbEmail);
                         dictsocial.Add("phone", "");
                         dictsocial.Add("address", "");
                         dictsocial.Add("deviceid", "");
                         dictsocial.Add("gender", "");
-                        dictsocial.Add("image", result.Data.Picture.ToString());
+                        dictsocial.Add("image", fbPicture);
 
                         await Navigation.PushPopupAsync(loadingPage, true);
                         var usersocial = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, dictsocial);
@@ -570,14 +576,14 @@ namespace LorraZo.Views
                         Preferences.Set("UserId", usersocial);
                         Preferences.Set("BusinessId", "");
                         Preferences.Set("Role", "");
-                        Preferences.Set("UserProfileEmailLogin", result.Data.Email);
-                        Preferences.Set("UserProfileFirstName", result.Data.FirstName);
-                        Preferences.Set("UserProfileLastName", result.Data.LastName);
-                        Preferences.Set("UserProfileImgUri", result.Data.Picture.ToString());
+                        Preferences.Set("UserProfileEmailLogin", fbEmail);
+                        Preferences.Set("UserProfileFirstName", fbFirstName);
+                        Preferences.Set("UserProfileLastName", fbLastName);
+                        Preferences.Set("UserProfileImgUri", fbPicture);
 
                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                         {
-                            await aps.DownloadUserProgileImage(result.Data.Picture.ToString());
+                            await aps.DownloadUserProgileImage(fbPicture);
                         }
 
                         Analytics.TrackEvent("UserSignup", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") } });
@@ -587,7 +593,7 @@ namespace LorraZo.Views
                         Preferences.Set("UserId", userexists.UserId);
                         Preferences.Set("BusinessId", userexists.BusinessId);
                         Preferences.Set("Role", userexists.Role);
-                        Preferences.Set("UserProfileEmailLogin", result.Data.Email);
+                        Preferences.Set("UserProfileEmailLogin", fbEmail);
 
                         if (!Preferences.Get("UserProfilePreferencesToUpload", false))
                         {
@@ -611,7 +617,7 @@ namespace LorraZo.Views
                         await Navigation.PushPopupAsync(loadingPage, true);
                         MobileServiceUser guser = await cloudService.LoginAsync(new Models.UserAccount
                         {
-                            Username = result.Data.Email,
+                            Username = fbEmail,
                             Password = Preferences.Get("UserId", "")
                         });
 
