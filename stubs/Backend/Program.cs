@@ -201,6 +201,52 @@ app.MapGet("/api/events", () => { lock (data) return Results.Json(data.Root["eve
 app.MapPut("/u/putdeviceid", (JsonObject member) => data.SetMember(member, "DeviceId"));
 app.MapPut("/u/putimageurl", (JsonObject member) => data.SetMember(member, "ImageURL"));
 
+// The portal's own part, which the app never does. An office it sets up for a user, with its weekly hours: disabled
+// until the owner registers it in the app.
+app.MapPost("/portal/offices", (JsonObject body) =>
+{
+    lock (data)
+    {
+        var user = data.UserByName(Data.Str(body, "username"));
+        if (user == null) return Results.NotFound();
+        var id = Guid.NewGuid().ToString();
+        var office = new JsonObject { ["Id"] = id, ["IsDisabled"] = true };
+        foreach (var field in new[] { "Businessname", "Address", "Phone", "Email" }) office[field] = Data.Str(body, field);
+        data.Table("Business").Add(office);
+        var hours = body.FirstOrDefault(p => string.Equals(p.Key, "Hours", StringComparison.OrdinalIgnoreCase)).Value as JsonArray;
+        foreach (var window in (hours ?? new JsonArray()).OfType<JsonObject>())
+        {
+            data.Table("Calendar").Add(new JsonObject
+            {
+                ["Id"] = Guid.NewGuid().ToString(),
+                ["BusinessId"] = id,
+                ["DayOfWeek"] = int.Parse(Data.Str(window, "DayOfWeek")),
+                ["StartTime"] = TimeSpan.Parse(Data.Str(window, "StartTime")).ToString(@"hh\:mm\:ss"),
+                ["EndTime"] = TimeSpan.Parse(Data.Str(window, "EndTime")).ToString(@"hh\:mm\:ss"),
+            });
+        }
+        Data.Set(user, "BusinessId", id);
+        data.Save();
+        return Results.Json(id);
+    }
+});
+
+// What the portal's sign-in writes on the user row of a portal member.
+app.MapPost("/portal/members", (JsonObject body) =>
+{
+    lock (data)
+    {
+        var user = data.UserByName(Data.Str(body, "username"));
+        if (user == null) return Results.NotFound();
+        var memberId = Guid.NewGuid().ToString();
+        Data.Set(user, "MemberId", memberId);
+        Data.Set(user, "MobileKey", Convert.ToHexString(RandomNumberGenerator.GetBytes(16)));
+        Data.Set(user, "FiscalCode", Data.Str(body, "FiscalCode"));
+        data.Save();
+        return Results.Json(memberId);
+    }
+});
+
 app.Run();
 
 class Data

@@ -5,7 +5,6 @@ using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Views;
 using DeviceStandIn;
-using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -76,18 +75,19 @@ namespace LorraZo.Tests
         [Fact]
         public void RenderersApplyToTheViewsShown()
         {
-            var email = NewEmail();
+            string email = NewEmail(), owner = NewEmail();
             var userId = AddUser(email, "Str0ng!pass", "customer");
+            AddUser(owner, "Str0ng!pass", "business");
             var shop = "Shop " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var tomorrow = DateTime.Today.AddDays(1);
+            var id = PortalOffice(owner, shop, ((int)tomorrow.DayOfWeek, "10:00", "11:00"));
             using (var http = new HttpClient())
             {
-                http.DefaultRequestHeaders.Add("X-ZUMO-AUTH", Token(email, "Str0ng!pass"));
-                var id = (string)http.PostAsJsonAsync(Backend + "/tables/Business", new { Businessname = shop, IsDisabled = false }).Result.Content.ReadAsAsync<JObject>().Result["Id"];
+                http.DefaultRequestHeaders.Add("X-ZUMO-AUTH", Token(owner, "Str0ng!pass"));
                 http.PostAsJsonAsync(Backend + "/tables/Customer", new { BusinessId = id, UserId = userId }).Wait();
                 http.PostAsJsonAsync(Backend + "/tables/Service", new { BusinessId = id, ServiceName = "Haircut", Duration = 30, Capacity = 1 }).Wait();
-                http.PostAsJsonAsync(Backend + "/tables/Calendar", new { BusinessId = id, DayOfWeek = (int)tomorrow.DayOfWeek, StartTime = "10:00:00", EndTime = "11:00:00" }).Wait();
             }
+            OwnerRegistersTheOffice(owner, "Str0ng!pass", id);
             Phone.Start();
             Phone.WaitFor("Log in");
             var label = (LabelRenderer)Renderer("lblShowPass");

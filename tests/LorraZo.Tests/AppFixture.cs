@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -27,7 +28,12 @@ namespace LorraZo.Tests
         {
             Environment.SetEnvironmentVariable("LORRAZO_DEVICE_DIR", DeviceDir);
             WipeDevice();
-            // A phone start is a new process: the app's statics start as declared.
+            NewProcess();
+        }
+
+        // A phone start is a new process: the app's statics start as declared.
+        static void NewProcess()
+        {
             App.FirstStart = true;
             App.IsBusinessRole = App.HasCalendar = App.HasService = App.PushRefreshSchedule = false;
         }
@@ -70,6 +76,37 @@ namespace LorraZo.Tests
                 request.Headers.Add("X-ZUMO-AUTH", token ?? "");
                 return http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
             }
+        }
+
+        /// <summary>
+        /// The portal's part: an office it sets up for the user, with its weekly hours (day, "09:00", "13:00"), disabled
+        /// until the owner registers it in the app; returns the office id.
+        /// </summary>
+        protected static string PortalOffice(string email, string name, params (int day, string start, string end)[] hours) =>
+            JsonConvert.DeserializeObject<string>(Send("POST", "/portal/offices", null, new
+            {
+                username = email, Businessname = name, Address = "1 Main St", Phone = "555", Email = "office@x.example",
+                Hours = hours.Select(h => new { DayOfWeek = h.day, StartTime = h.start, EndTime = h.end })
+            }));
+
+        /// <summary>
+        /// What the portal's sign-in writes on the user's row: MemberId (returned), MobileKey and FiscalCode.
+        /// </summary>
+        protected static string PortalMember(string email) =>
+            JsonConvert.DeserializeObject<string>(Send("POST", "/portal/members", null, new { username = email, FiscalCode = "RSSMRA80A01H501U" }));
+
+        /// <summary>
+        /// The owner's first start registers the office the portal set up (with its hours and a service); then the
+        /// phone is wiped for the next user.
+        /// </summary>
+        protected void OwnerRegistersTheOffice(string email, string password, string officeId)
+        {
+            StartAndLogIn(email, password);
+            Idle();
+            Assert.True(SpinWait.SpinUntil(() => !(bool)JObject.Parse(Send("GET", "/tables/Business/" + officeId, Token(email, password)))["IsDisabled"], 10000));
+            Phone.Dispose();
+            WipeDevice();
+            NewProcess();
         }
 
         protected static string Token(string email, string password) =>

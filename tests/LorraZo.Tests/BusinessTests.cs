@@ -1,4 +1,3 @@
-using System;
 using System.Net.Http;
 using LorraZo.Views;
 using Newtonsoft.Json.Linq;
@@ -18,13 +17,12 @@ namespace LorraZo.Tests
         /// <summary>
         /// A user of an office the portal has set up (disabled until registered in the app); returns the email.
         /// </summary>
-        string Office(string role)
+        string Office(string role, params (int day, string start, string end)[] hours)
         {
             var email = NewEmail();
-            businessId = Guid.NewGuid().ToString();
-            AddUser(email, Pw, role, businessId, "Bo");
+            AddUser(email, Pw, role, "", "Bo");
             token = Token(email, Pw);
-            Send("POST", "/tables/Business", token, new { Id = businessId, Businessname = "Bo Barber", Address = "1 Main St", Phone = "555", Email = "bo@x.example", IsDisabled = true });
+            businessId = PortalOffice(email, "Bo Barber", hours);
             return email;
         }
 
@@ -107,9 +105,7 @@ namespace LorraZo.Tests
         [Fact]
         public void WorkingHoursShowTheWeek()
         {
-            var email = Office("business");
-            Send("POST", "/tables/Calendar", token, new { BusinessId = businessId, DayOfWeek = 1, StartTime = "09:00:00", EndTime = "13:00:00" });
-            LogInAsBusiness(email, "Working hours");
+            LogInAsBusiness(Office("business", (1, "09:00", "13:00")), "Working hours");
             var screen = Phone.WaitFor("[group] MONDAY");
             Assert.Matches(@"\[group\] MONDAY\s+\[row\] [^\n]*09:00[^\n]*13:00", screen);
             Assert.Matches(@"\[group\] TUESDAY\s+\[row\] Closed", screen);

@@ -43,7 +43,7 @@ namespace LorraZo.Tests
             var email = NewEmail();
             var id = AddUser(email, "Str0ng!pass");
             var auth = Token(email, "Str0ng!pass");
-            Send("PATCH", "/tables/User/" + id, auth, new { MemberId = "m" + id });
+            var member = PortalMember(email);
             Send("POST", "/tables/Customer", auth, new { Id = "c" + id, UserId = id, BusinessId = "" });
             Send("POST", "/tables/Appointment", auth, Appointment(id, 9, "Anagrafe"));
             Phone.Start();
@@ -54,7 +54,7 @@ namespace LorraZo.Tests
             Phone.Tap("btnLogin");
             Phone.WaitFor("Anagrafe [Comune]");
             Idle();
-            Assert.Equal("t" + id, (string)Data()["members"]["m" + id]["DeviceId"]);
+            Assert.Equal("t" + id, (string)Data()["members"][member]["DeviceId"]);
             Send("POST", "/tables/Appointment", auth, Appointment(id, 11, "Tributi"));
             Phone.Push(new Dictionary<string, object> { ["title"] = "Appointment" });
             Phone.WaitFor("Tributi [Comune]");

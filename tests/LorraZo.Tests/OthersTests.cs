@@ -43,11 +43,10 @@ namespace LorraZo.Tests
         [Fact]
         public void EachRoleHasItsMenuAndEachEntryOpens()
         {
-            string business = Guid.NewGuid().ToString(), admin = NewEmail(), owner = NewEmail(), customer = NewEmail();
-            AddUser(admin, Pw, "admin", business);
-            AddUser(owner, Pw, "business", business);
+            string admin = NewEmail(), owner = NewEmail(), customer = NewEmail();
+            AddUser(owner, Pw, "business");
+            AddUser(admin, Pw, "admin", PortalOffice(owner, "Menu shop"));
             AddUser(customer, Pw, "customer");
-            Send("POST", "/tables/Business", Token(owner, Pw), new { Id = business, Businessname = "Menu shop" });
             var manage = new[] { "Profile and settings", "Business profile", "Services", "Working hours", "Customers", "Print your poster", "Business edition" };
             var general = new[] { "Rate us", "Website", "Support", "About" };
             Phone.Start();
@@ -68,7 +67,7 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "admin");
-            Send("PATCH", "/tables/User/" + id, Token(email, Pw), new { MemberId = "m" + id });
+            PortalMember(email);
             var photo = Path.Combine(Path.GetTempPath(), id + ".jpg");
             File.WriteAllBytes(photo, Encoding.ASCII.GetBytes("jpeg " + id));
             StartAndLogIn(email, Pw);
@@ -174,17 +173,18 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "admin");
-            Send("PATCH", "/tables/User/" + id, Token(email, Pw), new { MemberId = "m" + id, MobileKey = "k" + id });
+            PortalMember(email);
+            var key = (string)JObject.Parse(Send("GET", "/tables/User/" + id, Token(email, Pw)))["MobileKey"];
             StartAndLogIn(email, Pw);
             Idle();
             Phone.Invoke(() => App.IsPortal = true);
             Phone.Tap("More");
             Phone.Tap("Profile and settings");
             Phone.Tap("Portal");
-            Assert.Contains("k" + id, Phone.WaitFor("Your account is connected to the portal."));
+            Assert.Contains(key, Phone.WaitFor("Your account is connected to the portal."));
             Phone.Tap("Disconnect");
             Phone.Answer("Yes");
-            Assert.DoesNotContain("k" + id, Phone.WaitFor("Your account is not connected to the portal."));
+            Assert.DoesNotContain(key, Phone.WaitFor("Your account is not connected to the portal."));
             Phone.Tap("Connect");
             Assert.Equal(Backend + "/loginspid/", Launcher.Opened.Last());
         }

@@ -37,13 +37,10 @@ namespace LorraZo.Tests
         string Business(int capacity = 1, int? day = null)
         {
             var email = NewEmail();
-            businessId = Guid.NewGuid().ToString();
-            AddUser(email, Pw, "business", businessId, "Bo");
+            AddUser(email, Pw, "business", "", "Bo");
             token = Token(email, Pw);
-            Send("POST", "/tables/Business", new { Id = businessId, Businessname = "Shop " + tag, Description = "Barber" });
+            businessId = PortalOffice(email, "Shop " + tag, (day == null ? Enumerable.Range(0, 7) : new[] { day.Value }).Select(d => (d, "09:00", "11:00")).ToArray());
             serviceId = (string)Send("POST", "/tables/Service", new { BusinessId = businessId, ServiceName = "Cut " + tag, Duration = 30, Capacity = capacity, Color = "#FF0000" })["Id"];
-            foreach (var d in day == null ? Enumerable.Range(0, 7) : new[] { day.Value })
-                Send("POST", "/tables/Calendar", new { BusinessId = businessId, DayOfWeek = d, StartTime = "09:00:00", EndTime = "11:00:00" });
             customerId = (string)Send("POST", "/tables/Customer", new { BusinessId = businessId, Fullname = "Ann " + tag, Email = tag + "@mail.example", DeviceId = "dev-" + tag, FiscalCode = "rssmra80a01h501u" })["Id"];
             return email;
         }
@@ -165,7 +162,7 @@ namespace LorraZo.Tests
         [Fact]
         public void CustomerBooksAServiceOfABusiness()
         {
-            Business();
+            OwnerRegistersTheOffice(Business(), Pw, businessId);
             var email = NewEmail();
             AddUser(email, Pw, "customer", "", "Cy");
             Preferences.Set("AppIOBannerShowed", "true");
