@@ -1,6 +1,5 @@
 // Stand-in for the Plugin.FacebookClient package (not served here): only the members LorraZo calls. The user's
 // profile is the device's: the device stand-in sets FacebookClientManager.NextAccount.
-using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
