@@ -137,8 +137,9 @@ namespace LorraZo
 
             ServiceLocator.Instance.Add<ICloudService, Services.AzureCloudService>();
 
-            // The latest Firebase token is kept in PushNotificationKey and replaces any earlier
-            // one on every refresh.
+            // The latest Firebase token is kept in PushNotificationKey: the current one at start,
+            // replaced by any later one on every refresh.
+            PushNotificationKey = CrossFirebasePushNotification.Current.Token;
             CrossFirebasePushNotification.Current.OnTokenRefresh += (s, p) =>
             {
                 try

@@ -71,9 +71,11 @@ namespace DeviceStandIn
                     }
                     return true;
                 });
-                // A new start is a new process: no popup of an earlier phone stays open.
+                // A new start is a new process: no popup of an earlier phone stays open, and no animation it left running
+                // holds the animation clock (its frames were posted to a main loop that has ended).
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
                     PopupNavigation.Instance.PopAsync(false);
+                Xamarin.Forms.Internals.Ticker.SetDefault(null);
                 Activity = new MainActivity();
                 Activity.PerformCreate(null);
                 Activity.PerformStart();

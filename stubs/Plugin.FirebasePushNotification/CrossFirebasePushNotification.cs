@@ -1,7 +1,9 @@
-// Stand-in for the Plugin.FirebasePushNotification package (not served here): only the events LorraZo handles;
-// the device stand-in raises them through the Raise* methods.
+// Stand-in for the Plugin.FirebasePushNotification package (not served here): only the current token and the events
+// LorraZo handles; the device stand-in raises them through the Raise* methods.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Xamarin.Essentials;
 
 namespace Plugin.FirebasePushNotification
 {
@@ -43,9 +45,19 @@ namespace Plugin.FirebasePushNotification
 
         public event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
 
+        /// <summary>
+        /// The last token Firebase handed over, kept in the app's storage across starts; null before the first.
+        /// </summary>
+        public string Token => File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : null;
+
+        static string TokenFile => Path.Combine(FileSystem.AppDataDirectory, "firebase-token");
+
         // Device hooks.
-        public void RaiseTokenRefresh(string token) =>
+        public void RaiseTokenRefresh(string token)
+        {
+            File.WriteAllText(TokenFile, token);
             OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token));
+        }
 
         public void RaiseNotificationReceived(IDictionary<string, object> data) =>
             OnNotificationReceived?.Invoke(this, new FirebasePushNotificationDataEventArgs(data));

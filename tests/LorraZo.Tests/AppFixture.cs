@@ -36,6 +36,7 @@ namespace LorraZo.Tests
         {
             App.FirstStart = true;
             App.IsBusinessRole = App.HasCalendar = App.HasService = App.PushRefreshSchedule = false;
+            App.PushNotificationKey = null;
         }
 
         /// <summary>
@@ -107,6 +108,19 @@ namespace LorraZo.Tests
             Phone.Dispose();
             WipeDevice();
             NewProcess();
+        }
+
+        /// <summary>
+        /// The app is closed and started again on the same phone (a new process); returns when the first start's work
+        /// is done.
+        /// </summary>
+        protected void Restart()
+        {
+            Phone.Dispose();
+            NewProcess();
+            Phone.Start();
+            Phone.WaitFor("[tabs]");
+            Idle();
         }
 
         protected static string Token(string email, string password) =>

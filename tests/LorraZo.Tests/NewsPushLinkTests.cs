@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorraZo.Models;
+using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -58,6 +59,8 @@ namespace LorraZo.Tests
             Send("POST", "/tables/Appointment", auth, Appointment(id, 11, "Tributi"));
             Phone.Push(new Dictionary<string, object> { ["title"] = "Appointment" });
             Phone.WaitFor("Tributi [Comune]");
+            Restart();
+            Assert.Equal("t" + id, (string)JObject.Parse(Send("GET", "/tables/User/" + id, auth))["DeviceId"]);
         }
 
         [Fact]

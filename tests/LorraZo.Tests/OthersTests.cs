@@ -86,11 +86,7 @@ namespace LorraZo.Tests
             Assert.EndsWith(id + ".jpg.jpg", cropped);
             Back();
             Assert.Equal(cropped, Phone.Invoke(() => ((FileImageSource)Shell.Current.CurrentPage.FindByName<Image>("imgProfile").Source).File));
-            Phone.Dispose();
-            App.FirstStart = true; // a new process: the first start uploads the photo
-            Phone.Start();
-            Phone.WaitFor("[tabs]");
-            Idle();
+            Restart(); // the first start uploads the photo
             var url = Pref("UserProfileImgUri");
             Assert.Equal(File.ReadAllBytes(photo), new HttpClient().GetByteArrayAsync(url).Result);
             Assert.True(SpinWait.SpinUntil(() => Data().ToString().Contains(url), 10000));
@@ -128,6 +124,29 @@ namespace LorraZo.Tests
             var rows = JArray.Parse(Send("GET", "/tables/Customer?$filter=UserId eq '" + id + "'", token));
             Assert.Contains(rows, r => (string)r["Id"] == "c" + id);
             Assert.All(rows, r => Assert.Equal("Bea Rossi", (string)r["Fullname"]));
+        }
+
+        [Fact]
+        public void ProfileEditedOfflineIsUploadedByTheNextStart()
+        {
+            var email = NewEmail();
+            var id = AddUser(email, Pw, "customer");
+            OpenSettings(email);
+            Phone.Network(false);
+            try
+            {
+                Phone.Tap("Personal details");
+                Phone.Type("UserProfileFirstName", "Bea");
+                Back();
+                Phone.WaitFor("[button] Log out");
+            }
+            finally
+            {
+                Phone.Network(true);
+            }
+            Restart();
+            Assert.Equal("Bea Test", (string)JObject.Parse(Send("GET", "/tables/User/" + id, Token(email, Pw)))["Fullname"]);
+            Assert.Equal("Bea", Pref("UserProfileFirstName"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DeviceStandIn;
+using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -45,12 +46,15 @@ namespace LorraZo.Tests
         [Fact]
         public void SignUp()
         {
+            var email = NewEmail();
             StartOn("btnSignup", "Create an account");
-            Phone.Type("emailEntry", NewEmail());
+            Phone.Type("emailEntry", email);
             Phone.Type("passwordEntry", "Str0ng!pass");
             Phone.Type("firstnameEntry", "Ada");
             Phone.Tap("btnSignup");
             Phone.WaitFor("[tabs]");
+            Idle();
+            Assert.Equal("customer", (string)JObject.Parse(Send("GET", "/api/UserExists?username=" + Uri.EscapeDataString(email), null))["Role"]);
         }
 
         [Fact]

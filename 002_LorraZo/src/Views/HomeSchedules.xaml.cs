@@ -332,11 +332,10 @@ namespace LorraZo.Views
             {
                 var role = Preferences.Get("Role", "");
                 // Any stored role outside Customer, Business and Admin, including none, is set to
-                // Customer. SetRole is async void and not awaited, so the rest of this method does
-                // not wait for it.
+                // Customer. SetRole is awaited, so the user-row update below writes the new role.
                 if (role != RoleType.Customer && role != RoleType.Business && role != RoleType.Admin)
                 {
-                    SetRole(RoleType.Customer);
+                    await SetRole(RoleType.Customer);
                 }
                 else if (Preferences.Get("BusinessId", "") == "" && Preferences.Get("Role", "") == RoleType.Business)
                 {
@@ -1108,7 +1107,7 @@ namespace LorraZo.Views
         /// The role is written to the server first and saved locally only if that update succeeds.
         /// Without internet nothing changes, and the role check runs again on the next first start.
         /// </summary>
-        private async void SetRole(string role)
+        private async Task SetRole(string role)
         {
             var loadingPage = new LoadingPopup();
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)

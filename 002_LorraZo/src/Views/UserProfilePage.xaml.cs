@@ -111,6 +111,9 @@ namespace LorraZo.Views
                         User.Fullname = Preferences.Get("UserProfileFirstName", "") + " " + Preferences.Get("UserProfileLastName", "");
 
                         await UserTable.UpdateItemOnlineAsync(User);
+                        // Cleared only once the user row is written. Offline, or on any exception,
+                        // the flag stays set, so the next start or page close uploads the profile.
+                        Preferences.Set("UserProfilePreferencesToUpload", false);
                     }
 
 
@@ -128,10 +131,6 @@ namespace LorraZo.Views
                             await CustomerTable.UpsertItemAsync(c);
                         }
                     }
-
-                    // Cleared only after all steps succeed. Any exception keeps the flag set, so
-                    // the next time the page closes the upload is tried again.
-                    Preferences.Set("UserProfilePreferencesToUpload", false);
                 }
                 catch (Exception)
                 {
