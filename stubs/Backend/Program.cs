@@ -201,8 +201,8 @@ app.MapGet("/api/events", () => { lock (data) return Results.Json(data.Root["eve
 app.MapPut("/u/putdeviceid", (JsonObject member) => data.SetMember(member, "DeviceId"));
 app.MapPut("/u/putimageurl", (JsonObject member) => data.SetMember(member, "ImageURL"));
 
-// The portal's own part, which the app never does. An office it sets up for a user, with its weekly hours: disabled
-// until the owner registers it in the app.
+// The portal's own part, which the app never does. An office it sets up for a user, with its weekly hours and its
+// services (Duration in minutes, the app's default colour): disabled until the owner registers it in the app.
 app.MapPost("/portal/offices", (JsonObject body) =>
 {
     lock (data)
@@ -223,6 +223,19 @@ app.MapPost("/portal/offices", (JsonObject body) =>
                 ["DayOfWeek"] = int.Parse(Data.Str(window, "DayOfWeek")),
                 ["StartTime"] = TimeSpan.Parse(Data.Str(window, "StartTime")).ToString(@"hh\:mm\:ss"),
                 ["EndTime"] = TimeSpan.Parse(Data.Str(window, "EndTime")).ToString(@"hh\:mm\:ss"),
+            });
+        }
+        var services = body.FirstOrDefault(p => string.Equals(p.Key, "Services", StringComparison.OrdinalIgnoreCase)).Value as JsonArray;
+        foreach (var service in (services ?? new JsonArray()).OfType<JsonObject>())
+        {
+            data.Table("Service").Add(new JsonObject
+            {
+                ["Id"] = Guid.NewGuid().ToString(),
+                ["BusinessId"] = id,
+                ["ServiceName"] = Data.Str(service, "ServiceName"),
+                ["Duration"] = int.Parse(Data.Str(service, "Duration")),
+                ["Capacity"] = int.Parse(Data.Str(service, "Capacity")),
+                ["Color"] = "#5C6BC0",
             });
         }
         Data.Set(user, "BusinessId", id);

@@ -1,7 +1,10 @@
+using System.Linq;
 using System.Net.Http;
 using LorraZo.Views;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Extensions;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace LorraZo.Tests
@@ -51,7 +54,15 @@ namespace LorraZo.Tests
         public void RegisteringTheOfficeMakesTheUserABusiness()
         {
             var email = Office("customer");
+            var other = JObject.Parse(Send("POST", "/tables/Customer", token, new { UserId = "someone", BusinessId = businessId, Fullname = "Cy Other", DeviceId = "their-token" }));
             LogInPastTheWizard(email);
+            Restart();
+            var id = Phone.Invoke(() => Preferences.Get("UserId", ""));
+            var mine = JArray.Parse(Send("GET", "/tables/Customer?$filter=UserId eq '" + id + "'", token));
+            Assert.Contains(mine, r => (string)r["BusinessId"] == businessId);
+            Assert.All(mine.GroupBy(r => (string)r["BusinessId"]), rows => Assert.Single(rows));
+            other = JObject.Parse(Send("GET", "/tables/Customer/" + other["Id"], token));
+            Assert.Equal(new[] { "Cy Other", "their-token" }, new[] { (string)other["Fullname"], (string)other["DeviceId"] });
             Phone.Tap("More");
             Phone.Tap("Office on the portal");
             Assert.Contains("[entry entryBusinessName] \"Bo Barber\"", Phone.WaitFor("1 Main St"));
@@ -100,6 +111,33 @@ namespace LorraZo.Tests
             Phone.Answer("Yes");
             Assert.DoesNotContain("Beard trim", Phone.WaitFor("no services"));
             Assert.Empty(Rows("Service"));
+        }
+
+        [Fact]
+        public void PortalTenantOfficeWithItsServiceIsEnabledAndTheServiceIsReadOnly()
+        {
+            var email = NewEmail();
+            AddUser(email, Pw, "business");
+            token = Token(email, Pw);
+            businessId = JsonConvert.DeserializeObject<string>(Send("POST", "/portal/offices", null, new
+            {
+                username = email, Businessname = "Bo Barber",
+                Hours = new[] { new { DayOfWeek = 1, StartTime = "09:00", EndTime = "13:00" } },
+                Services = new[] { new { ServiceName = "Passport", Duration = 30, Capacity = 1 } }
+            }));
+            Phone.Start();
+            Phone.WaitFor("Log in");
+            Phone.Invoke(() => App.IsPortal = true);
+            Phone.Type("emailEntry", email);
+            Phone.Type("passwordEntry", Pw);
+            Phone.Tap("btnLogin");
+            Phone.WaitFor("[tabs]");
+            Idle();
+            Assert.False((bool)JObject.Parse(Send("GET", "/tables/Business/" + businessId, token))["IsDisabled"]);
+            Phone.Tap("More");
+            Phone.Tap("Services");
+            Phone.Tap("Passport");
+            Phone.WaitFor("[entry entryServiceName] \"Passport\" (disabled)");
         }
 
         [Fact]

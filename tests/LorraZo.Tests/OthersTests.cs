@@ -192,20 +192,30 @@ namespace LorraZo.Tests
         {
             var email = NewEmail();
             var id = AddUser(email, Pw, "admin");
+            string Key() => (string)JObject.Parse(Send("GET", "/tables/User/" + id, Token(email, Pw)))["MobileKey"];
+            void OpenPortal()
+            {
+                Phone.Invoke(() => App.IsPortal = true);
+                Phone.Tap("More");
+                Phone.Tap("Profile and settings");
+                Phone.Tap("Portal");
+            }
             PortalMember(email);
-            var key = (string)JObject.Parse(Send("GET", "/tables/User/" + id, Token(email, Pw)))["MobileKey"];
+            var key = Key();
             StartAndLogIn(email, Pw);
             Idle();
-            Phone.Invoke(() => App.IsPortal = true);
-            Phone.Tap("More");
-            Phone.Tap("Profile and settings");
-            Phone.Tap("Portal");
+            OpenPortal();
             Assert.Contains(key, Phone.WaitFor("Your account is connected to the portal."));
             Phone.Tap("Disconnect");
             Phone.Answer("Yes");
             Assert.DoesNotContain(key, Phone.WaitFor("Your account is not connected to the portal."));
             Phone.Tap("Connect");
             Assert.Equal(Backend + "/loginspid/", Launcher.Opened.Last());
+            PortalMember(email);
+            key = Key();
+            Restart();
+            OpenPortal();
+            Assert.Contains(key, Phone.WaitFor("Your account is connected to the portal."));
         }
 
         void LogIn(string email)

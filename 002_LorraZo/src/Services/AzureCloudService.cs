@@ -81,7 +81,7 @@ namespace LorraZo.Services
 		/// <summary>
 		/// Pushes the pending changes, then pulls every table ("") or the named one. The local tables hold what the
 		/// user works with: all businesses and appointments, the user's own row, and the rows of the user's business
-		/// (customers: the user's own customer rows when there is no business).
+		/// (customers: the business's rows for a business or admin account, the user's own rows for anyone else).
 		/// </summary>
 		public async Task SyncOfflineCacheAsync(string table = "")
 		{
@@ -90,9 +90,10 @@ namespace LorraZo.Services
 
 			var userId = Preferences.Get("UserId", "");
 			var businessId = Preferences.Get("BusinessId", "");
+			var role = Preferences.Get("Role", "");
 			await PullAsync<Business>(table, null);
 			await PullAsync<Service>(table, Where("BusinessId", businessId));
-			await PullAsync<Customer>(table, businessId != "" ? Where("BusinessId", businessId) : Where("UserId", userId));
+			await PullAsync<Customer>(table, role == RoleType.Business || role == RoleType.Admin ? Where("BusinessId", businessId) : Where("UserId", userId));
 			await PullAsync<Calendar>(table, Where("BusinessId", businessId));
 			await PullAsync<Appointment>(table, null);
 			await PullAsync<User>(table, Where("Id", userId));

@@ -1,4 +1,7 @@
 using System;
+using LorraZo.Abstractions;
+using LorraZo.Helpers;
+using LorraZo.Models;
 using LorraZo.Resources;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -39,10 +42,20 @@ namespace LorraZo.Views
         {
             if (await DisplayAlert(AppResources.PortalSettingsPageDisplayAlertTitleDisconnect, AppResources.PortalSettingsPageDisplayAlertMessageDisconnect, AppResources.GeneralDisplayAlertBtnYes, AppResources.GeneralDisplayAlertBtnNo))
             {
+                if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                {
+                    await DisplayAlert(AppResources.GeneralDisplayAlertTitleNoNetwork, AppResources.GeneralDisplayAlertMessageNoNetwork, AppResources.GeneralDisplayAlertBtnOK);
+                    return;
+                }
+                // Written to the user row at once, so a later membership the portal writes there is not undone by a
+                // pending profile upload.
+                var UserTable = await ServiceLocator.Instance.Resolve<ICloudService>().GetTableAsync<User>();
+                var User = await UserTable.ReadItemOnlineAsync(Preferences.Get("UserId", ""));
+                User.MemberId = "";
+                User.MobileKey = "";
+                await UserTable.UpdateItemOnlineAsync(User);
                 Preferences.Set("MemberId", "");
                 Preferences.Set("MobileKey", "");
-                // Sent to the user row by the next profile upload, as UserProfilePage's edits are.
-                Preferences.Set("UserProfilePreferencesToUpload", true);
                 LoadStatus();
             }
         }
