@@ -145,12 +145,15 @@ namespace LorraZo.Tests
         }
 
         /// <summary>
-        /// Starts the app and signs in through the login page; returns when the shell shows.
+        /// Starts the app (with <paramref name="portal"/>, as a portal tenant) and signs in through the login page;
+        /// returns when the shell shows.
         /// </summary>
-        protected void StartAndLogIn(string email, string password)
+        protected void StartAndLogIn(string email, string password, bool portal = false)
         {
             Phone.Start();
             Phone.WaitFor("Log in");
+            if (portal)
+                Phone.Invoke(() => App.IsPortal = true);
             Phone.Type("emailEntry", email);
             Phone.Type("passwordEntry", password);
             Phone.Tap("btnLogin");

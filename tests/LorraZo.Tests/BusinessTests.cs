@@ -125,13 +125,7 @@ namespace LorraZo.Tests
                 Hours = new[] { new { DayOfWeek = 1, StartTime = "09:00", EndTime = "13:00" } },
                 Services = new[] { new { ServiceName = "Passport", Duration = 30, Capacity = 1 } }
             }));
-            Phone.Start();
-            Phone.WaitFor("Log in");
-            Phone.Invoke(() => App.IsPortal = true);
-            Phone.Type("emailEntry", email);
-            Phone.Type("passwordEntry", Pw);
-            Phone.Tap("btnLogin");
-            Phone.WaitFor("[tabs]");
+            StartAndLogIn(email, Pw, portal: true);
             Idle();
             Assert.False((bool)JObject.Parse(Send("GET", "/tables/Business/" + businessId, token))["IsDisabled"]);
             Phone.Tap("More");
