@@ -364,7 +364,7 @@ static class Filter
             }
             else if (double.TryParse(literal, NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
             {
-                compare = v => v is JsonValue j && j.TryGetValue(out double x) ? x.CompareTo(d) : null;
+                compare = v => v is JsonValue j && double.TryParse(j.ToJsonString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var x) ? x.CompareTo(d) : null;
             }
             else throw new FormatException("unsupported literal: " + literal);
             tests.Add(row =>

@@ -32,7 +32,7 @@ namespace LorraZo.Tests
         }
 
         // A phone start is a new process: the app's statics start as declared.
-        static void NewProcess()
+        protected static void NewProcess()
         {
             App.FirstStart = true;
             App.IsBusinessRole = App.HasCalendar = App.HasService = App.PushRefreshSchedule = false;

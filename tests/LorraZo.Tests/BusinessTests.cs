@@ -114,14 +114,15 @@ namespace LorraZo.Tests
         }
 
         [Fact]
-        public void PortalTenantOfficeWithItsServiceIsEnabledAndTheServiceIsReadOnly()
+        public void PortalTenantOfficeWithItsServiceIsEnabledReadOnlyAndFoundByCustomers()
         {
             var email = NewEmail();
+            var office = "Bo Barber " + email;
             AddUser(email, Pw, "business");
             token = Token(email, Pw);
             businessId = JsonConvert.DeserializeObject<string>(Send("POST", "/portal/offices", null, new
             {
-                username = email, Businessname = "Bo Barber",
+                username = email, Businessname = office,
                 Hours = new[] { new { DayOfWeek = 1, StartTime = "09:00", EndTime = "13:00" } },
                 Services = new[] { new { ServiceName = "Passport", Duration = 30, Capacity = 1 } }
             }));
@@ -132,6 +133,16 @@ namespace LorraZo.Tests
             Phone.Tap("Services");
             Phone.Tap("Passport");
             Phone.WaitFor("[entry entryServiceName] \"Passport\" (disabled)");
+            Phone.Dispose();
+            WipeDevice();
+            NewProcess();
+            var customer = NewEmail();
+            AddUser(customer, Pw, "customer");
+            Preferences.Set("AppIsPortalShowed", "true");
+            StartAndLogIn(customer, Pw, portal: true);
+            Idle();
+            Phone.Tap("BtnAddAppointment");
+            Phone.WaitFor(office);
         }
 
         [Fact]
