@@ -41,8 +41,8 @@ namespace LorraZo.Droid.Effects
             {
                 Device.BeginInvokeOnMainThread(() => {
                     Window window = GetCurrentWindow();
-                    // Zero clears every flag, so the icons on both bars are drawn light.
-                    window.DecorView.SystemUiVisibility = 0;
+                    // LightStatusBar alone draws the status bar icons dark; the navigation bar's stay light.
+                    window.DecorView.SystemUiVisibility = (StatusBarVisibility)SystemUiFlags.LightStatusBar;
                     window.SetStatusBarColor(Android.Graphics.Color.DarkCyan);
                 });
             }
