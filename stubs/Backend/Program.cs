@@ -112,7 +112,7 @@ app.MapPost("/.auth/login/custom", (JsonObject body) =>
     }
 });
 
-// Custom APIs (GET, parameters in the query).
+// Custom APIs: GET with the parameters in the query; those that carry a password are POSTed as a JSON body.
 app.MapGet("/api/UserExists", (HttpRequest req) =>
 {
     lock (data)
@@ -135,41 +135,54 @@ app.MapGet("/api/UserExists", (HttpRequest req) =>
     }
 });
 
-app.MapGet("/api/AddUser", (HttpRequest req) =>
+app.MapPost("/api/AddUser", (JsonObject body) =>
 {
     lock (data)
     {
-        if (data.UserByName(req.Query["username"]) != null) return Results.Conflict();
+        if (data.UserByName(Data.Str(body, "username")) != null) return Results.Conflict();
         var id = Guid.NewGuid().ToString();
         var user = new JsonObject { ["Id"] = id };
         foreach (var field in new[] { "BusinessId", "Username", "Provider", "Token", "Role", "Firstname", "Lastname", "Fullname", "Email", "Phone", "Address", "DeviceId", "Gender", "Image" })
         {
-            user[field] = req.Query[field.ToLowerInvariant()].ToString();
+            user[field] = Data.Str(body, field);
         }
         data.Table("User").Add(user);
-        data.SetPassword(id, req.Query["password"]);
+        data.SetPassword(id, Data.Str(body, "password"));
         data.Save();
         return Results.Json(id);
     }
 });
 
-app.MapGet("/api/ChangePassword", (HttpRequest req) =>
+// otp: a reset code that ResetPasswordMessage made and mailed; it is used once.
+app.MapPost("/api/ChangePassword", (JsonObject body) =>
 {
     lock (data)
     {
-        var otp = req.Query["otp"].ToString();
-        var password = req.Query["password"].ToString();
-        if (otp == "" || password == "" || data.Row("User", otp) == null) return Results.Json(false);
-        data.SetPassword(otp, password);
+        var otp = Data.Str(body, "otp");
+        var password = Data.Str(body, "password");
+        var id = otp == "" ? null : data.Root["resets"][otp]?.ToString();
+        if (id == null || password == "" || data.Row("User", id) == null) return Results.Json(false);
+        data.Root["resets"].AsObject().Remove(otp);
+        data.SetPassword(id, password);
         data.Save();
         return Results.Json(true);
     }
 });
 
+// Makes a random reset code for the account of that email and mails it (the link's last part).
 app.MapGet("/api/ResetPasswordMessage", (HttpRequest req) =>
 {
-    data.Record(Data.Message("mail", req, "email", "otp", "title", "message"));
-    return Results.Json(true);
+    lock (data)
+    {
+        var user = data.UserByName(req.Query["email"]);
+        if (user == null) return Results.Json(false);
+        var otp = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+        data.Root["resets"][otp] = Data.Str(user, "Id");
+        var message = Data.Message("mail", req, "email", "title", "message");
+        message["otp"] = otp;
+        data.Record(message);
+        return Results.Json(true);
+    }
 });
 
 app.MapGet("/api/Notification", (HttpRequest req) =>
@@ -271,7 +284,7 @@ class Data
     {
         this.path = path;
         Root = JsonNode.Parse(File.ReadAllText(File.Exists(path) ? path : seed)).AsObject();
-        foreach (var key in new[] { "tables", "passwords", "tokens", "members" }) Root[key] ??= new JsonObject();
+        foreach (var key in new[] { "tables", "passwords", "tokens", "members", "resets" }) Root[key] ??= new JsonObject();
         Root["messages"] ??= new JsonArray();
         Save();
         Console.WriteLine("[backend] data file " + Path.GetFullPath(path));

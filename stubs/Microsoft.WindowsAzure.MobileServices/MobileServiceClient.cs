@@ -46,11 +46,17 @@ namespace Microsoft.WindowsAzure.MobileServices
             return Task.CompletedTask;
         }
 
-        public async Task<T> InvokeApiAsync<T>(string apiName, HttpMethod method, IDictionary<string, string> parameters)
+        public Task<T> InvokeApiAsync<T>(string apiName, HttpMethod method, IDictionary<string, string> parameters)
+        {
+            return InvokeApiAsync<object, T>(apiName, null, method, parameters);
+        }
+
+        // body: sent as JSON in the request's content.
+        public async Task<U> InvokeApiAsync<T, U>(string apiName, T body, HttpMethod method, IDictionary<string, string> parameters)
         {
             var query = parameters == null ? "" : string.Join("&", parameters.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")));
-            var result = await SendAsync(method, "api/" + apiName + (query == "" ? "" : "?" + query), null);
-            return result == null ? default(T) : result.ToObject<T>();
+            var result = await SendAsync(method, "api/" + apiName + (query == "" ? "" : "?" + query), body == null ? null : JToken.FromObject(body));
+            return result == null ? default(U) : result.ToObject<U>();
         }
 
         public IMobileServiceTable<T> GetTable<T>() => new MobileServiceTable<T>(this);

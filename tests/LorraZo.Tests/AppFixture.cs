@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DeviceStandIn;
@@ -55,14 +57,12 @@ namespace LorraZo.Tests
         /// <summary>
         /// Adds an email account on the backend, as the sign-up page does, and returns its user id.
         /// </summary>
-        protected static string AddUser(string email, string password, string role = "", string businessId = "", string firstName = "Ada")
-        {
-            var query = "businessid=" + businessId + "&username=" + Uri.EscapeDataString(email) + "&password=" + Uri.EscapeDataString(password)
-                + "&provider=LorraZo&token=&role=" + role + "&firstname=" + firstName + "&lastname=Test&fullname=" + firstName
-                + "%20Test&email=" + Uri.EscapeDataString(email) + "&phone=&address=&deviceid=&gender=&image=";
-            using (var http = new HttpClient())
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<string>(http.GetStringAsync(Backend + "/api/AddUser?" + query).Result);
-        }
+        protected static string AddUser(string email, string password, string role = "", string businessId = "", string firstName = "Ada") =>
+            JsonConvert.DeserializeObject<string>(Send("POST", "/api/AddUser", null, new
+            {
+                businessid = businessId, username = email, password, provider = "LorraZo", token = "", role, firstname = firstName,
+                lastname = "Test", fullname = firstName + " Test", email, phone = "", address = "", deviceid = "", gender = "", image = ""
+            }));
 
         /// <summary>
         /// A backend call as the signed-in user; returns the body.
@@ -121,6 +121,21 @@ namespace LorraZo.Tests
             Phone.Start();
             Phone.WaitFor("[tabs]");
             Idle();
+        }
+
+        /// <summary>
+        /// Runs <paramref name="steps"/> with the app's server not answering (its address moved to a free port of this
+        /// machine), then points the app at the server again.
+        /// </summary>
+        protected void ServerDown(Action steps)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = Phone.Invoke(() => App.ApplicationURLTenant);
+            Phone.Invoke(() => App.ApplicationURLTenant = "http://" + IPAddress.Loopback + ":" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            listener.Stop();
+            steps();
+            Phone.Invoke(() => App.ApplicationURLTenant = url);
         }
 
         protected static string Token(string email, string password) =>

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DeviceStandIn;
 using Newtonsoft.Json.Linq;
+using Plugin.GoogleClient;
+using Plugin.GoogleClient.Shared;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -51,6 +55,11 @@ namespace LorraZo.Tests
             Phone.Type("emailEntry", email);
             Phone.Type("passwordEntry", "Str0ng!pass");
             Phone.Type("firstnameEntry", "Ada");
+            ServerDown(() =>
+            {
+                Phone.Tap("btnSignup");
+                Fails("went wrong");
+            });
             Phone.Tap("btnSignup");
             Phone.WaitFor("[tabs]");
             Idle();
@@ -88,20 +97,41 @@ namespace LorraZo.Tests
             Phone.Tap("btnReset");
             Fails("not found");
             Phone.Type("emailEntry", email);
+            ServerDown(() =>
+            {
+                Phone.Tap("btnReset");
+                Fails("went wrong");
+            });
             Phone.Tap("btnReset");
             Fails("sending you an email");
             Phone.WaitFor("[button] Log in");
-            Assert.Contains("\"otp\": \"" + id + "\"", Data().ToString());
+            Assert.NotEqual(id, ResetCode(email));
         }
+
+        // The code in the last reset email sent to that address.
+        static string ResetCode(string email) => (string)Data()["messages"].Last(m => (string)m["email"] == email)["otp"];
 
         [Fact]
         public void ResetPasswordFromDeepLink()
         {
             var email = NewEmail();
             var id = AddUser(email, "Str0ng!pass");
+            Send("GET", "/api/ResetPasswordMessage?email=" + Uri.EscapeDataString(email), null);
             Phone.Start();
             Phone.WaitFor("Log in");
+            // The account's id is no reset code.
             Phone.DeepLink("https://municipal-app.example/dlink/" + id);
+            Phone.WaitFor("Change password");
+            Phone.Type("passwordEntry", "N3w!passw");
+            ServerDown(() =>
+            {
+                Phone.Tap("btnChange");
+                Fails("went wrong");
+            });
+            Phone.Tap("btnChange");
+            Fails("went wrong");
+            Phone.Back();
+            Phone.DeepLink("https://municipal-app.example/dlink/" + ResetCode(email));
             Phone.WaitFor("Change password");
             Phone.Type("passwordEntry", "N3w!passw");
             Phone.Tap("btnChange");
@@ -110,6 +140,7 @@ namespace LorraZo.Tests
             Phone.WaitFor("[tabs]");
         }
 
+        // A new account, then the same on a new phone; on the first, a server that doesn't answer is told first.
         void NewThenReturning(string button, Action<Phone, string> account)
         {
             var id = Guid.NewGuid().ToString("N");
@@ -121,6 +152,15 @@ namespace LorraZo.Tests
                 account(phone, id);
                 phone.Start();
                 phone.WaitFor("Log in");
+                if (users.Count == 0)
+                {
+                    ServerDown(() =>
+                    {
+                        phone.Tap(button);
+                        Fails("sign-in failed");
+                    });
+                    Assert.Equal(0, phone.Invoke(() => PopupNavigation.Instance.PopupStack.Count));
+                }
                 phone.Tap(button);
                 phone.WaitFor("[tabs]");
                 users.Add(phone.Invoke(() => Preferences.Get("UserId", "")));
@@ -129,8 +169,10 @@ namespace LorraZo.Tests
             Assert.Equal(users[0], users[1]);
         }
 
+        // An account without a family name or a picture.
         [Fact]
-        public void GoogleSignIn() => NewThenReturning("btnLoginGoogle", (phone, id) => phone.Google(id, id + "@gmail.example", "Gina Rossi"));
+        public void GoogleSignIn() => NewThenReturning("btnLoginGoogle", (phone, id) =>
+            GoogleClientManager.NextAccount = new GoogleUser { Id = id, Email = id + "@gmail.example", Name = "Gina", GivenName = "Gina" });
 
         [Fact]
         public void FacebookSignIn() => NewThenReturning("btnLoginFacebook", (phone, id) => phone.Facebook(id, id + "@fb.example", "Fabio Neri"));

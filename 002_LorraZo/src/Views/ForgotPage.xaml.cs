@@ -7,6 +7,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.WindowsAzure.MobileServices;
+using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
 using System.Net;
 
@@ -48,25 +49,47 @@ namespace LorraZo.Views
                     //Loading
                     var loadingPage = new LoadingPopup();
                     IDictionary<String, String> dict = new Dictionary<String, String>();
-                    dict.Add("username", emailEntry.Text);
+                    dict.Add("username", emailEntry.Text.Trim());
                     client = new MobileServiceClient(App.ApplicationURLTenant);
                     ResultUserExists userexists = new ResultUserExists();
                     await Navigation.PushPopupAsync(loadingPage);
-                    userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", HttpMethod.Get, dict);
+                    try
+                    {
+                        userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", HttpMethod.Get, dict);
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                        await Navigation.RemovePopupPageAsync(loadingPage);
+                        await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                        return;
+                    }
                     await Navigation.RemovePopupPageAsync(loadingPage);
 
                     if (userexists != null)
                     {
                         if (userexists.Provider == "LorraZo")
                         {
-                            await DisplayAlert(AppResources.GeneralDisplayAlertTitleInfo, AppResources.LoginSettingsPageDisplayInfoPasswordReset, AppResources.GeneralDisplayAlertBtnOK);
-                            //OTP is the User's ID in Azure
+                            //The one-time code is made by the server and goes only into the email
                             IDictionary<String, String> dictOTP = new Dictionary<String, String>();
                             dictOTP.Add("email", emailEntry.Text.Trim());
-                            dictOTP.Add("otp", userexists.UserId);
                             dictOTP.Add("title", AppResources.ForgotPageSubjectMessageReset);
                             dictOTP.Add("message", AppResources.ForgotPageBodyMessageReset);
-                            await client.InvokeApiAsync<Boolean>("ResetPasswordMessage", HttpMethod.Get, dictOTP);
+                            bool sent = false;
+                            try
+                            {
+                                sent = await client.InvokeApiAsync<Boolean>("ResetPasswordMessage", HttpMethod.Get, dictOTP);
+                            }
+                            catch (Exception ex)
+                            {
+                                Crashes.TrackError(ex);
+                            }
+                            if (!sent)
+                            {
+                                await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                                return;
+                            }
+                            await DisplayAlert(AppResources.GeneralDisplayAlertTitleInfo, AppResources.LoginSettingsPageDisplayInfoPasswordReset, AppResources.GeneralDisplayAlertBtnOK);
 
                             await Navigation.PopModalAsync();
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LorraZo.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -197,7 +198,17 @@ namespace LorraZo.Views
                         ResultUserExists userexists = new ResultUserExists();
 
                         await Navigation.PushPopupAsync(loadingPage, true);
-                        userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", System.Net.Http.HttpMethod.Get, dict);
+                        try
+                        {
+                            userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", System.Net.Http.HttpMethod.Get, dict);
+                        }
+                        catch (Exception awe)
+                        {
+                            Crashes.TrackError(awe, new Dictionary<string, string> { { "Event", "LoginPage" }, { "Sub-event", "BtnLoginApple" } });
+                            await Navigation.RemovePopupPageAsync(loadingPage, true);
+                            await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                            return;
+                        }
                         await Navigation.RemovePopupPageAsync(loadingPage, true);
 
 
@@ -222,7 +233,17 @@ namespace LorraZo.Views
                                 dictapple.Add("gender", "");
                                 dictapple.Add("image", "");
 
-                                var userapple = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, dictapple);
+                                string userapple;
+                                try
+                                {
+                                    userapple = await client.InvokeApiAsync<IDictionary<string, string>, string>("AddUser", dictapple, System.Net.Http.HttpMethod.Post, null);
+                                }
+                                catch (Exception awe)
+                                {
+                                    Crashes.TrackError(awe, new Dictionary<string, string> { { "Event", "LoginPage" }, { "Sub-event", "BtnLoginApple" } });
+                                    await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                                    return;
+                                }
 
                                 Preferences.Set("UserId", userapple);
                                 Preferences.Set("BusinessId", "");
@@ -350,10 +371,10 @@ namespace LorraZo.Views
                                     mprov.Email = result.Data.Email.ToString();
                                     mprov.Password = result.Data.Id.ToString();
                                     mprov.Firstname = result.Data.GivenName.ToString();
-                                    mprov.Lastname = result.Data.FamilyName.ToString();
+                                    mprov.Lastname = result.Data.FamilyName?.ToString();
                                     mprov.Provider = "google";
                                     mprov.Token = result.Data.Id.ToString();
-                                    mprov.Image = result.Data.Picture.ToString();
+                                    mprov.Image = result.Data.Picture?.ToString();
 
                                     IDictionary<string, string> dict = new Dictionary<string, string>();
                                     dict.Add("username", result.Data.Email.ToString());
@@ -376,17 +397,17 @@ namespace LorraZo.Views
                                         dictsocial.Add("token", result.Data.Id.ToString());
                                         dictsocial.Add("role", "");
                                         dictsocial.Add("firstname", result.Data.GivenName.ToString());
-                                        dictsocial.Add("lastname", result.Data.FamilyName.ToString());
+                                        dictsocial.Add("lastname", result.Data.FamilyName?.ToString());
                                         dictsocial.Add("fullname", result.Data.Name.ToString());
                                         dictsocial.Add("email", result.Data.Email.ToString());
                                         dictsocial.Add("phone", "");
                                         dictsocial.Add("address", "");
                                         dictsocial.Add("deviceid", "");
                                         dictsocial.Add("gender", "");
-                                        dictsocial.Add("image", result.Data.Picture.ToString());
+                                        dictsocial.Add("image", result.Data.Picture?.ToString());
 
                                         await Navigation.PushPopupAsync(loadingPage, true);
-                                        var usersocial = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, dictsocial);
+                                        var usersocial = await client.InvokeApiAsync<IDictionary<string, string>, string>("AddUser", dictsocial, System.Net.Http.HttpMethod.Post, null);
                                         await Navigation.RemovePopupPageAsync(loadingPage, true);
 
                                         Preferences.Set("UserId", usersocial);
@@ -394,12 +415,12 @@ namespace LorraZo.Views
                                         Preferences.Set("Role", "");
                                         Preferences.Set("UserProfileEmailLogin", result.Data.Email.ToString());
                                         Preferences.Set("UserProfileFirstName", result.Data.GivenName.ToString());
-                                        Preferences.Set("UserProfileLastName", result.Data.FamilyName.ToString());
-                                        Preferences.Set("UserProfileImgUri", result.Data.Picture.ToString());
+                                        Preferences.Set("UserProfileLastName", result.Data.FamilyName?.ToString());
+                                        Preferences.Set("UserProfileImgUri", result.Data.Picture?.ToString());
 
                                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                                         {
-                                            await aps.DownloadUserProgileImage(result.Data.Picture.ToString());
+                                            await aps.DownloadUserProgileImage(result.Data.Picture?.ToString());
                                         }
 
                                         Analytics.TrackEvent("UserSignup", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") } });
@@ -481,6 +502,8 @@ namespace LorraZo.Views
                             }
                             catch (Exception awe)
                             {
+                                if (PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+                                    await Navigation.RemovePopupPageAsync(loadingPage, true);
                                 await DisplayAlert(AppResources.GeneralDisplayAlertTitleAlert, AppResources.LoginPageDisplayAlertGoogleLoginError, AppResources.GeneralDisplayAlertBtnOK);
 
                                 var properties = new Dictionary<string, string> {
@@ -570,7 +593,7 @@ namespace LorraZo.Views
                         dictsocial.Add("image", fbPicture);
 
                         await Navigation.PushPopupAsync(loadingPage, true);
-                        var usersocial = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, dictsocial);
+                        var usersocial = await client.InvokeApiAsync<IDictionary<string, string>, string>("AddUser", dictsocial, System.Net.Http.HttpMethod.Post, null);
                         await Navigation.RemovePopupPageAsync(loadingPage, true);
 
                         Preferences.Set("UserId", usersocial);
@@ -663,6 +686,8 @@ namespace LorraZo.Views
             }
             catch (Exception awe)
             {
+                if (PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+                    await Navigation.RemovePopupPageAsync(loadingPage, true);
                 await DisplayAlert(AppResources.GeneralDisplayAlertTitleAlert, AppResources.LoginPageDisplayAlertFacebookLoginError, AppResources.GeneralDisplayAlertBtnOK);
 
                 var properties = new Dictionary<string, string> {

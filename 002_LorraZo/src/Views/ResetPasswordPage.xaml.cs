@@ -43,7 +43,7 @@ namespace LorraZo.Views
             }
             else
             {
-                SQLiteConnection conn = new SQLiteConnection(App.dbNistPath, true);
+                using SQLiteConnection conn = new SQLiteConnection(App.dbNistPath, true);
                 conn.CreateTable<NistTable>();
                 var result = conn.Query<NistTable>("SELECT id FROM nist where [check] = ?", passwordEntry.Text).ToList();
 
@@ -66,7 +66,16 @@ namespace LorraZo.Views
 
                     await Navigation.PushPopupAsync(loadingPage);
 
-                    bool response = await client.InvokeApiAsync<bool>("ChangePassword", System.Net.Http.HttpMethod.Get, dict);
+                    bool response = false;
+                    try
+                    {
+                        // The password and the code travel in the request's body, not in its address.
+                        response = await client.InvokeApiAsync<IDictionary<string, string>, bool>("ChangePassword", dict, System.Net.Http.HttpMethod.Post, null);
+                    }
+                    catch (Exception ex)
+                    {
+                        Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                    }
 
                     await Navigation.RemovePopupPageAsync(loadingPage);
 

@@ -66,7 +66,7 @@ namespace LorraZo.Views
             }
             else
             {
-                SQLiteConnection dbTableNist = new SQLiteConnection(App.dbNistPath);
+                using SQLiteConnection dbTableNist = new SQLiteConnection(App.dbNistPath);
                 dbTableNist.CreateTable<NistTable>();
 
                 var itemNist = dbTableNist.Query<NistTable>("SELECT id FROM nist where [check] = ?", passwordEntry.Text).ToList();
@@ -90,13 +90,11 @@ namespace LorraZo.Views
 
                         var usertoregister = new User()
                         {
-                            Email = this.emailEntry.Text,
+                            Email = this.emailEntry.Text.Trim(),
                             Password = this.passwordEntry.Text,
                             Firstname = this.firstnameEntry.Text,
                             Lastname = this.lastnameEntry.Text
                         };
-
-                        _userTapped = false;
 
                         bool isRegisterAccess = true;
                         var dict = new Dictionary<string, string>
@@ -108,7 +106,22 @@ namespace LorraZo.Views
                         ResultUserExists userexists = new ResultUserExists();
                         await Navigation.PushPopupAsync(loadingPage, true);
 
-                        userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", HttpMethod.Get, dict);
+                        try
+                        {
+                            userexists = await client.InvokeApiAsync<ResultUserExists>("UserExists", HttpMethod.Get, dict);
+                        }
+                        catch (Exception ex)
+                        {
+                            Crashes.TrackError(ex);
+                            await Navigation.RemovePopupPageAsync(loadingPage, true);
+                            _userTapped = false;
+                            await this.DisplayAlert(
+                                LorraZo.Resources.AppResources.GeneralDisplayAlertTitleError,
+                                LorraZo.Resources.AppResources.GeneralDisplayErrorTryAgain,
+                                LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK
+                            );
+                            return;
+                        }
 
                         await Navigation.RemovePopupPageAsync(loadingPage, true);
 
@@ -135,7 +148,7 @@ namespace LorraZo.Views
                                 parameterValues.Add("gender", "");
                                 parameterValues.Add("image", "");
 
-                                var result = await client.InvokeApiAsync<string>("AddUser", System.Net.Http.HttpMethod.Get, parameterValues);
+                                var result = await client.InvokeApiAsync<IDictionary<string, string>, string>("AddUser", parameterValues, System.Net.Http.HttpMethod.Post, null);
 
                                 Preferences.Set("UserId", result);
                                 Preferences.Set("BusinessId", "");
@@ -220,6 +233,7 @@ namespace LorraZo.Views
 
                             }
                         }
+                        _userTapped = false;
                     }
                     else
                     {
