@@ -24,8 +24,9 @@ namespace Rg.Plugins.Popup.Services
                 throw new InvalidOperationException("The popup is already shown.");
 
             popupStack.Add(page);
-            // Parented to the application so App.xaml resources resolve.
-            page.Parent = Application.Current;
+            // Parented to the main page, as the package's Android part does: App.xaml resources resolve, and the popup's
+            // Navigation is the main page's.
+            page.Parent = Application.Current.MainPage;
             page.SendAppearing();
             return Task.CompletedTask;
         }

@@ -69,11 +69,21 @@ namespace LorraZo.Tests
             Phone.Tap("Close");
             Phone.WaitFor("Your business is saved");
             Phone.Answer("OK");
+            Phone.WaitFor("== Working hours ==");
             Assert.Equal("business", (string)JObject.Parse(Http.GetStringAsync(Backend + "/api/UserExists?username=" + email).Result)["Role"]);
-            Phone.Tap("News");
+            Phone.Back();
+            Phone.Back();
+            // With working hours and a service, Close closes the profile alone.
+            Send("POST", "/tables/Calendar", token, new { BusinessId = businessId, DayOfWeek = 1, StartTime = "09:00:00", EndTime = "13:00:00" });
+            Send("POST", "/tables/Service", token, new { BusinessId = businessId, ServiceName = "Cut", Duration = 30, Capacity = 1 });
+            Restart();
             Phone.Tap("More");
             Phone.Tap("Business profile");
             Assert.Contains("\"Bo Barber\"", Phone.WaitFor("1 Main St"));
+            Phone.Tap("Close");
+            Phone.WaitFor("| Business profile");
+            Idle();
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]
@@ -199,7 +209,8 @@ namespace LorraZo.Tests
         {
             var email = Office("business");
             Send("POST", "/tables/BusinessSetting", token, new { BusinessId = businessId, Name = "CustomizedMessage", Value = "Bring the form" });
-            LogInAsBusiness(email, "Schedule");
+            // Opened over a modal page, which stays when the popup closes.
+            LogInAsBusiness(email, "Working hours");
             void Open() => Phone.Invoke(() => { Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(new SendMessagePopup()); });
             Open();
             Phone.WaitFor("[row] Bring the form");
@@ -208,6 +219,7 @@ namespace LorraZo.Tests
             Phone.Type("EditorMessage", "Bring your card");
             Phone.Tap("Send and save");
             Assert.Equal("Bring your card", Phone.Invoke(() => App.CustomizedMessage));
+            Assert.Contains("== Working hours ==", Phone.Screen());
             Open();
             Phone.WaitFor("[row] Bring your card");
             Phone.Tap("BtnDeleteItem");

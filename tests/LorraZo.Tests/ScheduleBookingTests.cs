@@ -151,10 +151,15 @@ namespace LorraZo.Tests
         {
             LogIn(Business());
             OpenBooking(Tomorrow.AddHours(12));
+            Idle();
+            TapWhen("09:00 | 09:30");
+            // Another day is picked: a slot of that day has to be chosen.
+            Phone.Type("DayDateSelection", Tomorrow.AddDays(1).ToString("yyyy-MM-dd"));
+            Assert.Contains("[button] Confirm booking (disabled)", Phone.Screen());
             Book("10:00 | 10:30");
             var saved = Appointments().Single();
             Assert.Equal(customerId, (string)saved["CustomerId"]);
-            Assert.Equal(Tomorrow.AddHours(10), (DateTime)saved["StartDate"]);
+            Assert.Equal(Tomorrow.AddDays(1).AddHours(10), (DateTime)saved["StartDate"]);
             Assert.Equal(tag + "@mail.example", (string)Sent("push", "dev-" + tag)["email"]);
             Assert.Equal("rssmra80a01h501u", (string)Sent("io", "Ann " + tag)["fiscalcode"]);
         }

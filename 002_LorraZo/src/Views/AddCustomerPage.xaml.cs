@@ -138,13 +138,14 @@ namespace LorraZo.Views
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
             }
             finally
             {
                 _userTapped = false;
 
-                // The page is popped in finally, so the modal closes after a save, after a failed
-                // save and after a caught error alike.
+                // The page is popped in finally, so the modal closes after a save, and after a
+                // failed save once its error is told.
                 await Navigation.PopModalAsync();
             }
         }

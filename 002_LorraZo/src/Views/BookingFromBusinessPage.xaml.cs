@@ -170,6 +170,11 @@ namespace LorraZo.Views
 
                 Availabilities.Clear();
 
+                // The slots are those of the day shown now, so one chosen on another day is dropped.
+                availability = null;
+
+                BtnSave.IsEnabled = false;
+
                 // Keeps only this office's appointments that start and end within the chosen day,
                 // from 00:00:00 to 23:59:59. An appointment that crosses midnight is left out.
                 Appointments = Appointments.Where(i => i.BusinessId == Service.BusinessId && i.StartDate >= new DateTime(DateWhere.Year, DateWhere.Month, DateWhere.Day, 0, 0, 0) && i.EndDate <= new DateTime(DateWhere.Year, DateWhere.Month, DateWhere.Day, 23, 59, 59)).ToList();
@@ -408,6 +413,8 @@ namespace LorraZo.Views
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
             }
             finally
             {

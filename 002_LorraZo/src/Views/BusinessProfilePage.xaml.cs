@@ -132,13 +132,13 @@ namespace LorraZo.Views
                 return;
             }
 
+            if (_userTapped)
+            {
+                return;
+            }
+            _userTapped = true;
             try
             {
-                if (_userTapped)
-                {
-                    return;
-                }
-                _userTapped = true;
                 await Navigation.PushModalAsync(new NavigationPage(new CalendarListPage()));
             }
             catch (Exception exception)
@@ -156,8 +156,6 @@ namespace LorraZo.Views
         {
             try 
             {
-                // The page is dismissed first, and the remaining awaits still run after the pop.
-                await Navigation.PopModalAsync();
                 // The upsert result replaces the field so the server id is used for the user link
                 // and the stored preference.
                 business = await (await cloudService.GetTableAsync<Business>()).UpsertItemAsync(business);
@@ -186,8 +184,8 @@ namespace LorraZo.Views
             }
             catch (Exception ex)
             {
-                // business.Id is read here, so this line itself throws if business is null.
-                Crashes.TrackError(ex, new Dictionary<string, string> { { "BusinessId", business.Id ?? "" }, { "Event", "BusinessProfilePage" }, { "Sub-event", "BtnSave_Clicked" } });
+                // business is still null when Save is tapped before the business has loaded.
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "BusinessId", business?.Id ?? "" }, { "Event", "BusinessProfilePage" }, { "Sub-event", "BtnSave_Clicked" } });
                 await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
             }
             finally
@@ -200,8 +198,8 @@ namespace LorraZo.Views
                     Analytics.TrackEvent("BusinessRegistration", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") }, { "BusinessId", Preferences.Get("BusinessId", "") } });
                 }
 
-                // Setup order is calendars first, then services; only when both exist does a
-                // second modal pop close the flow.
+                // Setup order is calendars first, then services, each opened over this page; only
+                // when both exist does the modal pop close the flow.
                 if (!App.HasCalendar)
                 {
                     await DisplayAlert(AppResources.GeneralDisplayAlertTitleInfo, AppResources.BusinessProfilePageInfoCalendarAndService, AppResources.GeneralDisplayAlertBtnOK);

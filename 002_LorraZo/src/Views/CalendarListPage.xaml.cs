@@ -53,6 +53,9 @@ namespace LorraZo.Views
             var cloudCalendarTable = await cloudService.GetTableAsync<Models.Calendar>();
 
             this.Calendars = await cloudCalendarTable.ReadAllItemsAsync();
+            // Rebuilt on every appearance, so the rows and the grouping of an earlier one go first.
+            LocalCalendars.Clear();
+            listView.DataSource.GroupDescriptors.Clear();
             // Walks seven days starting at the culture's first weekday so groups appear in local
             // week order; with Monday (1) first, n runs 1..7 and 7 wraps to 0, putting Sunday
             // last.
@@ -135,7 +138,7 @@ namespace LorraZo.Views
                         }
                         if (endtime < TimeSpan.Parse("23:59"))
                         {
-                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = starttime, EndTime = endtime, IsOpen = false, IsEditable = false });
+                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = starttime, EndTime = endtime, IsOpen = true, IsEditable = false });
                         }
                     }
                 }
@@ -165,7 +168,7 @@ namespace LorraZo.Views
                     // also keeps the end within the same day.
                     if (endtime < TimeSpan.Parse("23:59"))
                     {
-                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = biggest, EndTime = endtime, IsOpen = false, IsEditable = false });
+                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = biggest, EndTime = endtime, IsOpen = true, IsEditable = false });
                     }
                 }
                 // When the day still has a single closed row after adding, that row is removed so
@@ -248,6 +251,18 @@ namespace LorraZo.Views
             }
             else
             {
+                // With no open slot to save the user is asked to confirm first; declining returns
+                // before anything is written and leaves the page open.
+                if (!LocalCalendars.Any(i => i.IsOpen))
+                {
+                    if (!await base.DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleInfo,
+                                    LorraZo.Resources.AppResources.CalendarListPageNotHasCalendarDisplayAlert,
+                                    LorraZo.Resources.AppResources.GeneralDisplayAlertBtnYes,
+                                    LorraZo.Resources.AppResources.GeneralDisplayAlertBtnNo))
+                    {
+                        return;
+                    }
+                }
                 if (_userTapped)
                     return;
                 _userTapped = true;
@@ -259,6 +274,7 @@ namespace LorraZo.Views
                 {
                     await CalendarTable.DeleteItemAsync(item);
                 }
+                App.HasCalendar = false;
                 foreach (var item in LocalCalendars)
                 {
                     // Closed placeholder rows are never persisted; a day is stored as closed by
@@ -267,8 +283,8 @@ namespace LorraZo.Views
                     {
                         continue;
                     }
-                    // Set as soon as any open slot is written; only a true value is written here,
-                    // so the prompt below depends on the flag being false beforehand.
+                    // Set as soon as any open slot is written; it was reset above, so saving with
+                    // every day closed leaves it false.
                     App.HasCalendar = true;
                     var localCalendar = new Models.Calendar
                     {
@@ -283,18 +299,6 @@ namespace LorraZo.Views
 
                 }
                 _userTapped = false;
-                // With no open slot saved the user is asked to confirm; declining returns before
-                // sync and leaves the page open, though the table has already been rewritten.
-                if (!App.HasCalendar)
-                {
-                    if (!await base.DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleInfo,
-                                    LorraZo.Resources.AppResources.CalendarListPageNotHasCalendarDisplayAlert,
-                                    LorraZo.Resources.AppResources.GeneralDisplayAlertBtnYes,
-                                    LorraZo.Resources.AppResources.GeneralDisplayAlertBtnNo))
-                    {
-                        return;
-                    }
-                }
 
                 await Navigation.PushPopupAsync(loadingPage);
                 try

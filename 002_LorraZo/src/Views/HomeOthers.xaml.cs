@@ -62,7 +62,8 @@ namespace LorraZo.Views
                 lblFullName.Text = Preferences.Get("UserProfileFirstName", "") + " " + Preferences.Get("UserProfileLastName", "");
 
                 // Runs in the background. It downloads the image only when both path and URI are
-                // stored and the local file is missing or is still the placeholder.
+                // stored and the local file is missing or is still the placeholder; the picture
+                // itself is set on the main thread.
                 Task.Run(async () =>
                 {
                     if (Preferences.Get("UserProfileImgPath", "") != "" && Preferences.Get("UserProfileImgUri", "") != "")
@@ -72,13 +73,13 @@ namespace LorraZo.Views
                             await aps.DownloadUserProgileImage(Preferences.Get("UserProfileImgUri", ""));
                             if(Preferences.Get("UserProfileImgUri", "")=="siluette.png")
                             {
-                                imgProfile.Source = "siluette.png";
+                                Device.BeginInvokeOnMainThread(() => imgProfile.Source = "siluette.png");
                             }
                         }
                     }
                     // Runs whether or not a download happened, so the picture shows whatever path
                     // is stored afterwards.
-                    LoadProfileImg();
+                    Device.BeginInvokeOnMainThread(LoadProfileImg);
                 });
             }
         }

@@ -26,8 +26,9 @@ namespace LorraZo.Views
             {
                 // With a non-empty search this builds a new, separate collection, so contacts
                 // loaded after typing appear only on the next text change; with empty text the
-                // live Contacts is returned.
-                return !String.IsNullOrEmpty(SearchText)
+                // live Contacts is returned. It is read under the lock that the loads write under.
+                lock (Contacts)
+                    return !String.IsNullOrEmpty(SearchText)
                     ? new ObservableCollection<Models.Contact>(Contacts?.ToList().Where(s => !String.IsNullOrEmpty(s.Name) && s.Name.ToLower().Contains(SearchText.ToLower())))
                     : Contacts;
             }
@@ -64,10 +65,9 @@ namespace LorraZo.Views
 
             _contactService.OnContactLoaded += OnContactLoaded;
             Navigation.PushPopupAsync(loadingPage);
-            // Not awaited, so the loading popup is removed before contacts arrive and the list
-            // fills in as each one is added.
+            // Not awaited, so the list fills in as each contact is added; LoadContacts removes the
+            // loading popup once the load is over.
             LoadContacts();
-            Navigation.RemovePopupPageAsync(loadingPage);
             ListViewImportContact.ItemsSource = FilteredContacts;
         }
 
@@ -86,8 +86,10 @@ namespace LorraZo.Views
 
         private void OnContactLoaded(object sender, ContactEventArgs e)
         {
-            //this gets fired as each contact is loaded
-            Contacts.Add(e.Contact);
+            //this gets fired as each contact is loaded, maybe on another thread: the write takes
+            //the lock that the list view's reads take
+            lock (Contacts)
+                Contacts.Add(e.Contact);
         }
 
         private async Task LoadContacts()
@@ -105,6 +107,7 @@ namespace LorraZo.Views
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e, new Dictionary<string, string> { { "Event", "ImportContactPage" }, { "Sub-event", "OnContactLoaded" } });
             }
+            await Navigation.RemovePopupPageAsync(loadingPage);
         }
 
         private void filterText_TextChanged(object sender, TextChangedEventArgs e)

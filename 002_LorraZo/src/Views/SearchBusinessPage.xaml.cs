@@ -186,6 +186,7 @@ namespace LorraZo.Views
 			catch (Exception ex)
 			{
 				Crashes.TrackError(ex);
+				await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
 			}
 			finally
 			{

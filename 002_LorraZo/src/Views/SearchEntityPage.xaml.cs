@@ -105,7 +105,15 @@ namespace LorraZo.Views
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            await Refresh();
+            try
+            {
+                await Refresh();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "Event", nameof(SearchEntityPage) }, { "Sub-event", "Refresh" } });
+                await DisplayAlert(LorraZo.Resources.AppResources.GeneralDisplayAlertTitleError, LorraZo.Resources.AppResources.GeneralDisplayErrorTryAgain, LorraZo.Resources.AppResources.GeneralDisplayAlertBtnOK);
+            }
         }
 
 

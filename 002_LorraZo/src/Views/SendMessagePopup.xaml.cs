@@ -97,7 +97,14 @@ namespace LorraZo.Views
 
                 if (App.IsBusinessRole || Preferences.Get("Role", "") == RoleType.Admin)
                 {
-                    await Refresh();
+                    try
+                    {
+                        await Refresh();
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                    }
                 }
             
 
@@ -159,11 +166,13 @@ namespace LorraZo.Views
                 };
                 var messagesTable = await cloudService.GetTableAsync<BusinessSetting>();
                 await messagesTable.UpsertItemAsync(itemToSave);
-                await Navigation.PopModalAsync();
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                // The popup stays open, so the message can be sent without saving or saved again.
+                await DisplayAlert(AppResources.GeneralDisplayAlertTitleError, AppResources.GeneralDisplayErrorTryAgain, AppResources.GeneralDisplayAlertBtnOK);
+                return;
             }
             finally
             {
