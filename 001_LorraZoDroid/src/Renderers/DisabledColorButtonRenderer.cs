@@ -3,22 +3,19 @@ using Android.Content;
 using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ANoColorButtonRendererButton = LorraZo.Droid.Renderers.DisabledColorButtonRenderer;
-using ANoColorButtonRenderer = Xamarin.Forms.Platform.Android.ButtonRenderer;
-using ANoColorButtonButton = Xamarin.Forms.Button;
 using ComponentModel = System.ComponentModel;
 
-[assembly: ExportRenderer(typeof(ANoColorButtonButton), typeof(ANoColorButtonRendererButton))]
+[assembly: ExportRenderer(typeof(Button), typeof(LorraZo.Droid.Renderers.DisabledColorButtonRenderer))]
 namespace LorraZo.Droid.Renderers
 {
     /// <summary>
     /// Disabled buttons show dim-grey text, and enabled buttons show the element's own TextColor.
     /// </summary>
-    public class DisabledColorButtonRenderer : ANoColorButtonRenderer
+    public class DisabledColorButtonRenderer : ButtonRenderer
     {
         public DisabledColorButtonRenderer(Context context) : base(context) { }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<ANoColorButtonButton> args)
+        protected override void OnElementChanged(ElementChangedEventArgs<Button> args)
         {
             base.OnElementChanged(args);
             // Do any view or component initializations in here - instead of the constructor

@@ -3,10 +3,8 @@ using Android.Views;
 using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ANOSCrollWebViewRenderer = LorraZo.Droid.Renderers.NoScrollWebViewRenderer;
-using AWebViewRenderer = Xamarin.Forms.Platform.Android.WebViewRenderer;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(ANOSCrollWebViewRenderer))]
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(LorraZo.Droid.Renderers.NoScrollWebViewRenderer))]
 namespace LorraZo.Droid.Renderers
 {
     public class NoScrollWebViewRenderer : WebViewRenderer

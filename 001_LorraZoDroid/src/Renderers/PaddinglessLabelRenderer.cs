@@ -1,20 +1,17 @@
 using Android.Content;
 using Android.Text;
 using LorraZo.Droid.Renderers;
-using Java.Nio.Channels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ALabelRenderer = Xamarin.Forms.Platform.Android.LabelRenderer;
-using ALabelLabel = Xamarin.Forms.Label;
 
-[assembly: ExportRenderer(typeof(ALabelLabel), typeof(PaddinglessLabelRenderer))]
+[assembly: ExportRenderer(typeof(Label), typeof(PaddinglessLabelRenderer))]
 namespace LorraZo.Droid.Renderers
 {
-    public class PaddinglessLabelRenderer : ALabelRenderer
+    public class PaddinglessLabelRenderer : LabelRenderer
     {
         public PaddinglessLabelRenderer(Context context) : base(context) { }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Label> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
         {
             base.OnElementChanged(e);
             // This removes the font's extra top and bottom padding. The null-conditional covers

@@ -116,11 +116,3 @@ namespace Android.Util
         Sp = 2
     }
 }
-
-namespace Java.Nio.Channels
-{
-    // PaddinglessLabelRenderer imports this namespace without naming anything in it.
-    internal static class NamespaceMarker
-    {
-    }
-}
