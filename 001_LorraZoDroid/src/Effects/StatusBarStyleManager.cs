@@ -13,7 +13,7 @@ namespace LorraZo.Droid.Effects
         {
             // Below API 23 all three methods do nothing. The light status bar flag exists only
             // from that level.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 Device.BeginInvokeOnMainThread(() => {
                     Window window = GetCurrentWindow();
@@ -37,7 +37,7 @@ namespace LorraZo.Droid.Effects
 
         public void SetDarkContent()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 Device.BeginInvokeOnMainThread(() => {
                     Window window = GetCurrentWindow();
@@ -60,7 +60,7 @@ namespace LorraZo.Droid.Effects
 
         public void SetDefaultContent()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
                 Device.BeginInvokeOnMainThread(() => {
                     Window window = GetCurrentWindow();

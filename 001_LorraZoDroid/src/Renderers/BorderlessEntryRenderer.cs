@@ -44,7 +44,7 @@ namespace LorraZo.Droid.Renderers
                 // This runs on every element change, so the transparent drawable always replaces
                 // the native background and underline.
                 GradientDrawable gd = new GradientDrawable();
-                gd.SetColor((int)global::Android.Graphics.Color.Transparent); //set your transparent color here
+                gd.SetColor(global::Android.Graphics.Color.Transparent); //set your transparent color here
 
                 Control.SetBackgroundDrawable(gd);
                 Control.SetRawInputType(InputTypes.TextFlagNoSuggestions);
