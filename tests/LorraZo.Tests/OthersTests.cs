@@ -108,7 +108,7 @@ namespace LorraZo.Tests
             Phone.Type("UserProfileTitle", "Ms");
             Phone.Type("UserProfileFirstName", "Bea");
             Phone.Type("UserProfileLastName", "Rossi");
-            Phone.Type("UserProfileDateOfBird", "1990-05-04");
+            Phone.Type("UserProfileDateOfBirth", "1990-05-04");
             Phone.Type("UserProfileMobileNumber", "3331234567");
             Back();
             Assert.True(SpinWait.SpinUntil(() => (string)JObject.Parse(Send("GET", "/tables/User/" + id, token))["Fullname"] == "Bea Rossi", 10000));

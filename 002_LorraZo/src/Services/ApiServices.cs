@@ -13,7 +13,7 @@ namespace LorraZo.Services
 		/// Downloads the profile picture into the app's data folder and stores its path in UserProfileImgPath. A
 		/// failed download is logged and leaves the stored path as it was.
 		/// </summary>
-		public async Task DownloadUserProgileImage(string url)
+		public async Task DownloadUserProfileImage(string url)
 		{
 			try
 			{

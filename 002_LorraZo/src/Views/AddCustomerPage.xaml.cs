@@ -109,8 +109,8 @@ namespace LorraZo.Views
                             // successful upload img holds the value UploadFileAsync returns, so a
                             // saved record keeps that instead of the local path. The blob name is
                             // App.Istance, a slash, then the file name.
-                            var stream = await Services.AzureStorage.UploadFileAsync("platform", App.Istance + "/" + Path.GetFileName(img), new MemoryStream(b));
-                            img = stream;
+                            var url = await Services.AzureStorage.UploadFileAsync("platform", App.Istance + "/" + Path.GetFileName(img), new MemoryStream(b));
+                            img = url;
                         }
                     }
                 }

@@ -146,26 +146,26 @@ namespace LorraZo.Views
 
                 var day = DateWhere.DayOfWeek;
 
-                var DurationService = Service.Capacity; //Numero di prenotazioni da poter effettuare
+                var ServiceCapacity = Service.Capacity; //Numero di prenotazioni da poter effettuare
 
-                var DurationPlace = Business.Resources; //Numero di risorse. Postazioni pc ad esempio
+                var BusinessResources = Business.Resources; //Numero di risorse. Postazioni pc ad esempio
 
                 // This is a grace period in minutes. A slot stays bookable until 20% of its length
                 // has passed: with a 30-minute service, the 10:00 slot is listed until 10:06.
                 double Interval = Service.Duration * 0.2; //in minutes; //20 % della durata del servizio
 
-                int Result = 0;
+                int SlotCapacity = 0;
 
                 // Zero resources means the office sets no limit, so only the service capacity
                 // applies. Otherwise the smaller value wins: Capacity 5 with Resources 3 allows 3
                 // bookings per slot.
-                if (DurationPlace == 0)
+                if (BusinessResources == 0)
                 {
-                    Result = DurationService;
+                    SlotCapacity = ServiceCapacity;
                 }
                 else
                 {
-                    Result = Math.Min(DurationPlace, DurationService);
+                    SlotCapacity = Math.Min(BusinessResources, ServiceCapacity);
                 }
 
                 Availabilities.Clear();
@@ -232,13 +232,13 @@ namespace LorraZo.Views
 
                         var endappointment = new DateTime(DateWhere.Year, DateWhere.Month, DateWhere.Day, newTime.Hours, newTime.Minutes, 0);
 
-                        if (overlaps < Result)
+                        if (overlaps < SlotCapacity)
                         {
                             // Compares against local DateTime.Now because slot times are built as
                             // local times of the chosen day.
                             if ((startappointment.AddMinutes(Interval).Ticks > DateTime.Now.Ticks))
                             {
-                                var Remaining = (Result - overlaps);
+                                var Remaining = (SlotCapacity - overlaps);
 
                                 Availabilities.Add(new Availability()
                                 {
@@ -247,7 +247,7 @@ namespace LorraZo.Views
                                     StartTimeLabel = startappointment.ToString("HH\\:mm"),
                                     EndTimeLabel = endappointment.ToString("HH\\:mm"),
                                     Remaining = Remaining,
-                                    Capacity = Result
+                                    Capacity = SlotCapacity
                                 });
                             }
                         }

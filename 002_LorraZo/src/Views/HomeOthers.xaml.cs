@@ -70,7 +70,7 @@ namespace LorraZo.Views
                     { 
                         if (!File.Exists(Preferences.Get("UserProfileImgPath", "")) || Preferences.Get("UserProfileImgPath", "")=="siluette.png")
                         {
-                            await aps.DownloadUserProgileImage(Preferences.Get("UserProfileImgUri", ""));
+                            await aps.DownloadUserProfileImage(Preferences.Get("UserProfileImgUri", ""));
                             if(Preferences.Get("UserProfileImgUri", "")=="siluette.png")
                             {
                                 Device.BeginInvokeOnMainThread(() => imgProfile.Source = "siluette.png");

@@ -188,24 +188,24 @@ namespace LorraZo.Views
             try
             {
                 var table = await cloudService.GetTableAsync<Appointment>();
-                var _items = await table.ReadAllItemsAsync();
+                var appointments = await table.ReadAllItemsAsync();
                 // The flag records whether the appointment table came back empty. The month inline
                 // handler reads it so the "new appointment" button still shows when the day list
                 // is null.
-                if (_items.Count == 0) { ShowInLineButtonWorkaround = true; }
+                if (appointments.Count == 0) { ShowInLineButtonWorkaround = true; }
                 else { ShowInLineButtonWorkaround = false; }
 
                 // Items is cleared before the rebuild and only handed to the schedule on the main
                 // thread at the end, so the control gets the full list in one assignment.
                 Items.Clear();
                 
-                var tableo = await cloudService.GetTableAsync<Customer>();
-                var _itemso = await tableo.ReadAllItemsAsync();
+                var customerTable = await cloudService.GetTableAsync<Customer>();
+                var customers = await customerTable.ReadAllItemsAsync();
                 IEnumerable<Appointment> ondb;
                 if (App.IsBusinessRole)
                 {
                     var business_id = Preferences.Get("BusinessId", "");
-                    ondb = _items.Where(a => a.BusinessId == business_id);
+                    ondb = appointments.Where(a => a.BusinessId == business_id);
                 }
                 else
                 {
@@ -213,8 +213,8 @@ namespace LorraZo.Views
                     // Customer row held locally, then those whose CustomerId equals App.CodiceIPA.
                     // An appointment matching more than one Customer row is yielded once per
                     // match.
-                    ondb = _items.Join(_itemso, ap => ap.CustomerId, cu => cu.Id, (ap, cu) => ap)
-                                .Concat(_items.Where(a => a.CustomerId == App.CodiceIPA));
+                    ondb = appointments.Join(customers, ap => ap.CustomerId, cu => cu.Id, (ap, cu) => ap)
+                                .Concat(appointments.Where(a => a.CustomerId == App.CodiceIPA));
                 }
 
                 foreach (var item in ondb)
@@ -756,14 +756,14 @@ namespace LorraZo.Views
             // The tapped date is stored first, because the empty-cell path checks it against today
             // before allowing a booking.
             App.ScheduleSelectedDate = e.Datetime;
-            var appoitment = e.Appointment as CustomAppointment;
-            Schedule_AppointmentAction(appoitment);
+            var appointment = e.Appointment as CustomAppointment;
+            Schedule_AppointmentAction(appointment);
         }
 
         private void Schedule_MonthInlineAppointmentTapped(object sender, MonthInlineAppointmentTappedEventArgs e)
         {
-            var appoitment = e.Appointment as CustomAppointment;
-            Schedule_AppointmentAction(appoitment);
+            var appointment = e.Appointment as CustomAppointment;
+            Schedule_AppointmentAction(appointment);
         }
 
         /// <summary>

@@ -420,7 +420,7 @@ namespace LorraZo.Views
 
                                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                                         {
-                                            await aps.DownloadUserProgileImage(result.Data.Picture?.ToString());
+                                            await aps.DownloadUserProfileImage(result.Data.Picture?.ToString());
                                         }
 
                                         Analytics.TrackEvent("UserSignup", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") } });
@@ -444,7 +444,7 @@ namespace LorraZo.Views
                                         Preferences.Set("UserProfileImgUri", userexists.Image);
                                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                                         {
-                                            await aps.DownloadUserProgileImage(userexists.Image);
+                                            await aps.DownloadUserProfileImage(userexists.Image);
                                         }
                                     }
 
@@ -606,7 +606,7 @@ namespace LorraZo.Views
 
                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                         {
-                            await aps.DownloadUserProgileImage(fbPicture);
+                            await aps.DownloadUserProfileImage(fbPicture);
                         }
 
                         Analytics.TrackEvent("UserSignup", new Dictionary<string, string> { { "UserId", Preferences.Get("UserId", "") } });
@@ -630,7 +630,7 @@ namespace LorraZo.Views
                         Preferences.Set("UserProfileImgUri", userexists.Image);
                         if (Preferences.Get("UserProfileImgPath", "") == "" || Preferences.Get("UserProfileImgPath", "") == "siluette.png")
                         {
-                            await aps.DownloadUserProgileImage(userexists.Image);
+                            await aps.DownloadUserProfileImage(userexists.Image);
                         }
                     }
 

@@ -40,7 +40,7 @@ namespace LorraZo.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        async void ItemDeteleAccount_Tapped(System.Object sender, System.EventArgs e)
+        async void ItemDeleteAccount_Tapped(System.Object sender, System.EventArgs e)
         {
 
             bool responsePrompt = await DisplayAlert(

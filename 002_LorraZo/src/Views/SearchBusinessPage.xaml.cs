@@ -102,10 +102,10 @@ namespace LorraZo.Views
 				var services = await (await cloudService.GetTableAsync<Service>()).ReadFilteredItemsOnlineAsync(filter);
 				var servicesIds = services.Select(n => n.BusinessId);
 
-				var bkList = await (await cloudService.GetTableAsync<Business>()).ReadAllItemsAsync();
+				var businessList = await (await cloudService.GetTableAsync<Business>()).ReadAllItemsAsync();
 				// ReplaceRange swaps the contents in place, so each refresh on appearing replaces
 				// the list rather than appending to it.
-				Businesses.ReplaceRange(bkList.Where(x => x.IsDisabled == false &&
+				Businesses.ReplaceRange(businessList.Where(x => x.IsDisabled == false &&
 															   servicesIds.Contains(x.Id)));
 
 				listView.ItemsSource = Businesses;
@@ -153,10 +153,10 @@ namespace LorraZo.Views
                 return true;
             }
 
-            var si = obj as Business;
+            var business = obj as Business;
             // Matching is case-insensitive and hits on either the name or the description; a null
             // field is skipped rather than failing.
-            if ((si.Businessname != null && si.Businessname.ToLower().Contains(searchBar.Text.ToLower())) || (si.Description != null && si.Description.ToLower().Contains(searchBar.Text.ToLower())))
+            if ((business.Businessname != null && business.Businessname.ToLower().Contains(searchBar.Text.ToLower())) || (business.Description != null && business.Description.ToLower().Contains(searchBar.Text.ToLower())))
             {
                 return true;
             }

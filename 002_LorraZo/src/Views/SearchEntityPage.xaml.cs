@@ -213,22 +213,22 @@ namespace LorraZo.Views
 
                 if (App.ImportContact != null)
                 {
-                    var newCEntry = new Customer();
+                    var newCustomer = new Customer();
 
                     try
                     {
-                        newCEntry.Fullname = App.ImportContact.Name;
+                        newCustomer.Fullname = App.ImportContact.Name;
                         // The first email and phone are used; an empty array or a null entry
                         // becomes an empty string.
-                        newCEntry.Email = (App.ImportContact.Emails.Length > 0 ? App.ImportContact.Emails[0] : "") ?? "";
-                        newCEntry.Phone = (App.ImportContact.PhoneNumbers.Length > 0 ? App.ImportContact.PhoneNumbers[0] : "") ?? "";
-                        newCEntry.Image = App.ImportContact.Image ?? "";
-                        newCEntry.Firstname = "";
-                        newCEntry.Lastname = "";
-                        newCEntry.DeviceId = "";
+                        newCustomer.Email = (App.ImportContact.Emails.Length > 0 ? App.ImportContact.Emails[0] : "") ?? "";
+                        newCustomer.Phone = (App.ImportContact.PhoneNumbers.Length > 0 ? App.ImportContact.PhoneNumbers[0] : "") ?? "";
+                        newCustomer.Image = App.ImportContact.Image ?? "";
+                        newCustomer.Firstname = "";
+                        newCustomer.Lastname = "";
+                        newCustomer.DeviceId = "";
 
-                        newCEntry.Email = newCEntry.Email ?? "";
-                        newCEntry.Phone = newCEntry.Phone ?? "";
+                        newCustomer.Email = newCustomer.Email ?? "";
+                        newCustomer.Phone = newCustomer.Phone ?? "";
                     }
                     catch(Exception ex)
                     {
@@ -238,7 +238,7 @@ namespace LorraZo.Views
                     {
                         // Runs in finally so the edit form opens even if copying the contact
                         // failed partway, with whatever fields were set.
-                        await Navigation.PushModalAsync(new NavigationPage(new AddCustomerPage(newCEntry)));
+                        await Navigation.PushModalAsync(new NavigationPage(new AddCustomerPage(newCustomer)));
                     }
                 }
             }

@@ -171,9 +171,9 @@ namespace LorraZo.Views
                                 {
                                     await cloudService.SyncOfflineCacheAsync("");
 
-                                    var DbToDowload = new FunctionDownloadWsToDb();
+                                    var functionDownloadWsToDb = new FunctionDownloadWsToDb();
                                     Xamarin.Essentials.Preferences.Set("NewsTableToDowload", true);
-                                    await DbToDowload.DownloadFromWsNews();
+                                    await functionDownloadWsToDb.DownloadFromWsNews();
                                 }
                                 catch
                                 {

@@ -42,34 +42,34 @@ namespace LorraZo.Views
             //Data di nascita
             try
             {
-                var DateOfBird = Preferences.Get("UserProfileDateOfBird", "");
+                var DateOfBirth = Preferences.Get("UserProfileDateOfBird", "");
 
                 // An empty string means no text date was saved. The catch below stores the
                 // fallback as a DateTime instead, so that form is read here.
-                if (DateOfBird == "")
-                    UserProfileDateOfBird.Date = Preferences.Get("UserProfileDateOfBird", new DateTime());
+                if (DateOfBirth == "")
+                    UserProfileDateOfBirth.Date = Preferences.Get("UserProfileDateOfBird", new DateTime());
                 else
                 {
                     // Parsed with the current culture, matching the ToString() used when the date
                     // is saved on unfocus.
-                    DateTime d = DateTime.Parse(DateOfBird);
-                    UserProfileDateOfBird.Date = d;
+                    DateTime d = DateTime.Parse(DateOfBirth);
+                    UserProfileDateOfBirth.Date = d;
                 }
 
                 // Allows dates back to 1 January of the year 120 years ago, for example 1905-01-01
                 // when the current year is 2025.
-                UserProfileDateOfBird.MinimumDate = new DateTime(DateTime.Now.Year - 120, 1, 1);
+                UserProfileDateOfBirth.MinimumDate = new DateTime(DateTime.Now.Year - 120, 1, 1);
             }
             catch
             {
                 Preferences.Set("UserProfileDateOfBird", new DateTime());
                 Preferences.Set("UserProfilePreferencesToUpload", true);
-                UserProfileDateOfBird.Date = new DateTime();
+                UserProfileDateOfBirth.Date = new DateTime();
             }
 
             // The picker is hidden only when the year is exactly 1900; every other year, including
             // the DateTime default, stays visible.
-            UserProfileDateOfBird.IsVisible = UserProfileDateOfBird.Date.Year != 1900;
+            UserProfileDateOfBirth.IsVisible = UserProfileDateOfBirth.Date.Year != 1900;
 
             UserProfileFirstName.Text = Preferences.Get("UserProfileFirstName", "");
             UserProfileLastName.Text = Preferences.Get("UserProfileLastName", "");
@@ -139,12 +139,12 @@ namespace LorraZo.Views
             }
         }
 
-        void UserProfileDateOfBird_Unfocused(object sender, Xamarin.Forms.FocusEventArgs e)
+        void UserProfileDateOfBirth_Unfocused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             // Stored as text, which the constructor reads back with DateTime.Parse.
-            Preferences.Set("UserProfileDateOfBird", UserProfileDateOfBird.Date.ToString());
+            Preferences.Set("UserProfileDateOfBird", UserProfileDateOfBirth.Date.ToString());
             Preferences.Set("UserProfilePreferencesToUpload", true);
-            UserProfileDateOfBird.IsVisible = UserProfileDateOfBird.Date.Year != 1900;
+            UserProfileDateOfBirth.IsVisible = UserProfileDateOfBirth.Date.Year != 1900;
         }
 
         void UserProfileTitle_Unfocused(object sender, Xamarin.Forms.FocusEventArgs e)
@@ -158,7 +158,7 @@ namespace LorraZo.Views
         /// </summary>
         void CellDatePicker_Tapped(object sender, EventArgs e)
         {
-            UserProfileDateOfBird.Focus();
+            UserProfileDateOfBirth.Focus();
         }
 
         void CellTitlePicker_Tapped(object sender, EventArgs e)
