@@ -18,11 +18,3 @@ namespace Rg.Plugins.Popup.Enums
         Bottom = 8
     }
 }
-
-namespace Rg.Plugins.Popup.Events
-{
-    // HomeSchedules imports this namespace without naming anything in it.
-    internal static class NamespaceMarker
-    {
-    }
-}

@@ -7,7 +7,6 @@ namespace LorraZo.Services
 	using LorraZo.Models;
 	using Microsoft.AppCenter.Crashes;
 	using Xamarin.Essentials;
-	using Xamarin.Forms;
 
 	public class MemberItem
 	{
@@ -18,8 +17,6 @@ namespace LorraZo.Services
 
 	public class FunctionUploadToWs
 	{
-		readonly ApiServices aps = new ApiServices();
-
 		public FunctionUploadToWs()
 		{
 		}
@@ -68,14 +65,8 @@ namespace LorraZo.Services
 					// stored photo URI instead.
 					if (Preferences.Get("UserProfileImgPath", "") != "siluette.png")
 					{
-						byte[] byteData = null;
 						var filePath = Preferences.Get("UserProfileImgPath", "");
-						var img = new Image();
-						img.Source = filePath;
-						// Get a byte[] from a file...
-						byteData = File.ReadAllBytes(filePath);
-						// ...and turn the byte[] back into an ImageSource.
-						img.Source = ImageSource.FromStream(() => new MemoryStream(byteData));
+						byte[] byteData = File.ReadAllBytes(filePath);
 
 						// The blob name is the instance followed by the file name, so the same
 						// file name overwrites the earlier upload.

@@ -15,8 +15,6 @@ namespace LorraZo.Services
 
 	public static class Settings
 	{
-		private static LorraZo.Abstractions.ICloudService cloudService;
-
 		/// <summary>
 		/// Has an empty body, so calling it has no effect.
 		/// </summary>

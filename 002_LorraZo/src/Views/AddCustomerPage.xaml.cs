@@ -100,11 +100,7 @@ namespace LorraZo.Views
                     {
                         if (File.Exists(img))
                         {
-                            byte[] b = null;
-                            string source = (img);
-                            Image image = new Image();
-                            image.Source = source;
-                            b = File.ReadAllBytes(source);
+                            byte[] b = File.ReadAllBytes(img);
                             // Only a path that exists on the device is uploaded; after a
                             // successful upload img holds the value UploadFileAsync returns, so a
                             // saved record keeps that instead of the local path. The blob name is

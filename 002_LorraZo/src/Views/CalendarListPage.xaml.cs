@@ -74,12 +74,12 @@ namespace LorraZo.Views
                 {
                     foreach (var item in Calendars.Where(i => i.DayOfWeek == (int)dayofweek))
                     {
-                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)dayofweek, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(dayofweek).ToString().ToUpper(), StartTime = item.StartTime, EndTime = item.EndTime, IsOpen = true, IsEditable = false });
+                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)dayofweek, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(dayofweek).ToUpper(), StartTime = item.StartTime, EndTime = item.EndTime, IsOpen = true, IsEditable = false });
                     }
                 }
                 else
                 {
-                    LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)dayofweek, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(dayofweek).ToString().ToUpper(), StartTime = TimeSpan.Parse("00:00"), EndTime = TimeSpan.Parse("23:59"), IsOpen = false, IsEditable = false });
+                    LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)dayofweek, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(dayofweek).ToUpper(), StartTime = TimeSpan.Parse("00:00"), EndTime = TimeSpan.Parse("23:59"), IsOpen = false, IsEditable = false });
                 }
             }
 
@@ -115,8 +115,7 @@ namespace LorraZo.Views
                         d = 6;
                     }
                     DayOfWeek dayprev = (DayOfWeek)d;
-                    IEnumerable<LocalCalendar> list = new List<LocalCalendar>();
-                    list = LocalCalendars.Where(i => i.DayOfWeek == (int)dayprev && i.IsOpen);
+                    IEnumerable<LocalCalendar> list = LocalCalendars.Where(i => i.DayOfWeek == (int)dayprev && i.IsOpen);
                     if (list.Count() > 0)
                     {
                         // ToList snapshots the query before rows are added to the same collection,
@@ -124,7 +123,7 @@ namespace LorraZo.Views
                         // throw.
                         foreach (var item in list.ToList())
                         {
-                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = item.StartTime, EndTime = item.EndTime, IsOpen = true, IsEditable = false });
+                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToUpper(), StartTime = item.StartTime, EndTime = item.EndTime, IsOpen = true, IsEditable = false });
 
                         }
                     }
@@ -138,7 +137,7 @@ namespace LorraZo.Views
                         }
                         if (endtime < TimeSpan.Parse("23:59"))
                         {
-                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = starttime, EndTime = endtime, IsOpen = true, IsEditable = false });
+                            LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToUpper(), StartTime = starttime, EndTime = endtime, IsOpen = true, IsEditable = false });
                         }
                     }
                 }
@@ -168,7 +167,7 @@ namespace LorraZo.Views
                     // also keeps the end within the same day.
                     if (endtime < TimeSpan.Parse("23:59"))
                     {
-                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = biggest, EndTime = endtime, IsOpen = true, IsEditable = false });
+                        LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToUpper(), StartTime = biggest, EndTime = endtime, IsOpen = true, IsEditable = false });
                     }
                 }
                 // When the day still has a single closed row after adding, that row is removed so
@@ -206,7 +205,7 @@ namespace LorraZo.Views
             // day keeps its group and shows as closed rather than vanishing.
             if (LocalCalendars.Where(i => i.DayOfWeek == (int)day).Count() == 1)
             {
-                LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper(), StartTime = TimeSpan.Parse("00:00"), EndTime = TimeSpan.Parse("23:59"), IsOpen = false, IsEditable = false });
+                LocalCalendars.Add(new LocalCalendar { DayOfWeek = (int)day, DayOfWeekName = DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToUpper(), StartTime = TimeSpan.Parse("00:00"), EndTime = TimeSpan.Parse("23:59"), IsOpen = false, IsEditable = false });
             }
             LocalCalendars.Remove((LocalCalendar)b.CommandParameter);
             _userTapped = false;
@@ -225,7 +224,7 @@ namespace LorraZo.Views
             for (int i = 0; i < 7; i++)
             {
                 DayOfWeek day = (DayOfWeek)i;
-                if (DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToString().ToUpper() == daystring)
+                if (DateTimeFormatInfo.CurrentInfo.GetDayName(day).ToUpper() == daystring)
                 {
                     return day;
                 }
@@ -324,8 +323,7 @@ namespace LorraZo.Views
             for (int n = 0; n < 7; n++)
             {
                 DayOfWeek day = (DayOfWeek)n;
-                IEnumerable<LocalCalendar> list = new List<LocalCalendar>();
-                list = LocalCalendars.Where(i => i.DayOfWeek == (int)day);
+                IEnumerable<LocalCalendar> list = LocalCalendars.Where(i => i.DayOfWeek == (int)day);
                 TimePeriodCollection timePeriodList = new TimePeriodCollection();
                 foreach (var item in list)
                 {

@@ -14,7 +14,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfSchedule.XForms;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using LorraZo.Helpers;
 using LorraZo.Models;
@@ -319,9 +318,9 @@ namespace LorraZo.Views
             DependencyService.Get<IStatusBar>().ShowStatusBar();
 
             //Check internet connection
-            App.isInternetAccess = (Connectivity.NetworkAccess == NetworkAccess.Internet) ? true : false;
+            App.isInternetAccess = Connectivity.NetworkAccess == NetworkAccess.Internet;
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
-            lblInternetConnection.IsVisible = (App.isInternetAccess == true) ? false : true;
+            lblInternetConnection.IsVisible = !App.isInternetAccess;
 
             // Business mode needs both a stored BusinessId and the Business role. A business user
             // without an id gets the profile page instead.
@@ -726,7 +725,7 @@ namespace LorraZo.Views
         /// </summary>
         private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            App.isInternetAccess = (Connectivity.NetworkAccess == NetworkAccess.Internet) ? true : false;
+            App.isInternetAccess = Connectivity.NetworkAccess == NetworkAccess.Internet;
             if (App.isInternetAccess == false)
             {
                 lblInternetConnection.IsVisible = true;
@@ -1039,7 +1038,6 @@ namespace LorraZo.Views
         {
             try
             {
-                var date = args.selectedDate;
                 App.ScheduleSelectedDate = args.selectedDate;
 
                 MonthInlineViewStyle monthInlineViewStyle = new MonthInlineViewStyle
@@ -1109,7 +1107,6 @@ namespace LorraZo.Views
         /// </summary>
         private async Task SetRole(string role)
         {
-            var loadingPage = new LoadingPopup();
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
                 try

@@ -49,7 +49,7 @@ namespace LorraZo.Views
            
             btnLoginFacebook.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Button));
 
-            btnSkip.IsVisible = App.IsDemo ? true : false;
+            btnSkip.IsVisible = App.IsDemo;
         }
 
         protected async override void OnAppearing()
@@ -366,16 +366,6 @@ namespace LorraZo.Views
                             {
                                 if (result.Data != null)
                                 {
-                                    Models.User mprov = new Models.User();
-                                    mprov.Username = result.Data.Email.ToString();
-                                    mprov.Email = result.Data.Email.ToString();
-                                    mprov.Password = result.Data.Id.ToString();
-                                    mprov.Firstname = result.Data.GivenName.ToString();
-                                    mprov.Lastname = result.Data.FamilyName?.ToString();
-                                    mprov.Provider = "google";
-                                    mprov.Token = result.Data.Id.ToString();
-                                    mprov.Image = result.Data.Picture?.ToString();
-
                                     IDictionary<string, string> dict = new Dictionary<string, string>();
                                     dict.Add("username", result.Data.Email.ToString());
 

@@ -12,8 +12,6 @@ namespace LorraZo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrivacyPolicyPage : ContentPage
     {
-        private bool _userTapped;
-
         public PrivacyPolicyPage()
         {
             InitializeComponent();

@@ -24,7 +24,6 @@ namespace LorraZo.Views
             this.Otp = keypass;
         }
 
-        private bool _userTapped = false;
         private LoadingPopup loadingPage = new LoadingPopup();
 
         private async void BtnChange_Clicked(object sender, EventArgs e)
@@ -54,7 +53,6 @@ namespace LorraZo.Views
                 }
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    LoadingPopup loadingPage = new LoadingPopup();
 
                     IDictionary<string, string> dict = new Dictionary<string, string>();
 

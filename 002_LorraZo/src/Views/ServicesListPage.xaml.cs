@@ -64,8 +64,8 @@ namespace LorraZo.Views
 
             // Exactly one of the empty-state area and the list is visible; an empty table shows
             // only the message.
-            NoItemsArea.IsVisible = Services.Count > 0 ? false : true;
-            ListViewArea.IsVisible = NoItemsArea.IsVisible ? false : true;
+            NoItemsArea.IsVisible = Services.Count <= 0;
+            ListViewArea.IsVisible = !NoItemsArea.IsVisible;
 
             // True only when at least one service was read.
             App.HasService = ListViewArea.IsVisible;

@@ -20,7 +20,7 @@ namespace LorraZo.Views
     public class Splash : ContentPage
     {
         private Image splashImage;
-        private Label labelWait, labelName;
+        private Label labelWait;
 
         public static bool IsUserLoggedIn { get; set; }
         static string dbZipPath = Path.Combine(FileSystem.CacheDirectory, "nist.zip");
@@ -155,8 +155,6 @@ namespace LorraZo.Views
                     // Offline starts skip the sync and open the shell with local data.
                     if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                     {
-                        var ll = new FunctionDownloadWsToDb();
-
                         await cloudService.SyncOfflineCacheAsync("");
 
                         // Set only after a sync that did not throw.

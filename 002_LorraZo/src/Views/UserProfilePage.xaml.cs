@@ -52,8 +52,7 @@ namespace LorraZo.Views
                 {
                     // Parsed with the current culture, matching the ToString() used when the date
                     // is saved on unfocus.
-                    DateTime d = DateTime.Parse(DateOfBirth);
-                    UserProfileDateOfBirth.Date = d;
+                    UserProfileDateOfBirth.Date = DateTime.Parse(DateOfBirth);
                 }
 
                 // Allows dates back to 1 January of the year 120 years ago, for example 1905-01-01

@@ -151,7 +151,7 @@ namespace LorraZo.Views
             if (status == PermissionStatus.Granted)
             {
                 var camera = CrossMedia.Current;
-                var file = await camera.TakePhotoAsync(new StoreCameraMediaOptions
+                var fileFromCamera = await camera.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     PhotoSize = PhotoSize.Small,
                     CompressionQuality = 70,
@@ -159,7 +159,6 @@ namespace LorraZo.Views
                     Name = $"{Guid.NewGuid()}.jpg"
                 });
 
-                var fileFromCamera = file;
                 // A null file means the capture was cancelled, so the stored path and the image
                 // stay unchanged.
                 if (fileFromCamera == null)
@@ -196,13 +195,12 @@ namespace LorraZo.Views
                     return;
                 }
 
-                var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                var fileFromPick = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                 {
                     PhotoSize = PhotoSize.Small,
                     CompressionQuality = 70
                 });
 
-                var fileFromPick = file;
                 // A null file means the pick was cancelled.
                 if (fileFromPick == null)
                     return;
