@@ -64,9 +64,9 @@ namespace LorraZo.Views
                     try
                     {
                         //mobile online
-                        string businessId = "$filter=" + "BusinessId" + " eq " + "'" + Convert.ToString(CurrentCustomer.BusinessId)?.Replace("'", "''") + "'";
+                        string filter = "$filter=" + "BusinessId" + " eq " + "'" + CurrentCustomer.BusinessId?.Replace("'", "''") + "'";
 
-                        Services.ReplaceRange(await serviceTable.ReadFilteredItemsOnlineAsync(businessId));
+                        Services.ReplaceRange(await serviceTable.ReadFilteredItemsOnlineAsync(filter));
 
                         listView.ItemsSource = Services;
 

@@ -30,7 +30,7 @@ namespace LorraZo.Views
             {
                 // Relies on an explicit conversion from Image's type to ImageSource; imgNews is a
                 // cached, downsampled image.
-                imgNews.Source = (ImageSource)itemtoshow.Image;
+                imgNews.Source = itemtoshow.Image;
                 lblName.Text = itemtoshow.Title;
                 lblDescription.Text = itemtoshow.Description;
                 lblCategory.Text = itemtoshow.Category;
