@@ -122,6 +122,8 @@ namespace LorraZo.Tests
             Phone.WaitFor("Haircut");
             Phone.Tap("Haircut");
             Phone.WaitFor("Confirm booking");
+            // The page's own sync popup covers it until the sync is over, and its refresh drops a slot picked before.
+            Idle();
             var save = (ButtonRenderer)Renderer("BtnSave");
             Assert.Equal(Android.Graphics.Color.DimGray, Phone.Invoke(() => save.Control.CurrentTextColor));
             Phone.Type("DayDateSelection", tomorrow.ToString("yyyy-MM-dd"));
